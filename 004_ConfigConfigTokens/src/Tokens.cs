@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace Config.ConfigTokens
+{
+    /// <summary>
+    /// Turns the public string properties of one settings object into token pairs, in reflection
+    /// order.
+    /// </summary>
+    public class Tokens<T>
+    {
+        private T instanceOfClassWithTokens;
+
+        public Tokens(T classWithTokens)
+        {
+            instanceOfClassWithTokens = classWithTokens;
+        }
+
+        public IList<TokenNameValuePair> GetTokens()
+        {
+            return GatherTokenPairs();
+        }
+
+        private IList<TokenNameValuePair> GatherTokenPairs()
+        {
+            IList<TokenNameValuePair> tokenNameValuePairList = new List<TokenNameValuePair>();
+
+            IEnumerable<PropertyInfo> matchingProperties = GatherPropsWithGivenType();
+
+            foreach (var property in matchingProperties)
+            {
+                // ToString is called on the value, so a property holding null throws here.
+                var pair = new TokenNameValuePair(property.Name, property.GetValue(instanceOfClassWithTokens, null).ToString());
+                tokenNameValuePairList.Add(pair);
+            }
+
+            return tokenNameValuePairList;
+        }
+
+      private IEnumerable<PropertyInfo> GatherPropsWithGivenType()
+        {
+            // Uses the runtime type, so string properties of a subclass are included.
+            var typeOfTokenValue = instanceOfClassWithTokens.GetType();
+
+            // Only string-typed public instance properties are kept, matched by full type name;
+            // readable non-string properties are skipped.
+            return typeOfTokenValue.GetProperties().Where(x => x.PropertyType.FullName == "System.String");
+        }
+    }
+}

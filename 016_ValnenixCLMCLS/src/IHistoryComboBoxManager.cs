@@ -1,0 +1,13 @@
+using System;
+using Valnenix.Controls;
+
+namespace Valnenix.CLM.CLS
+{
+    /// <summary>
+    /// Values for which the predicate returns true are removed.
+    /// </summary>
+    public interface IHistoryComboBoxManager : Valnenix.Controls.IHistoryComboBoxProvider
+    {
+        void DeleteValues(Func<string, bool> ShouldDeleteValue);
+    }
+}
