@@ -1,0 +1,4 @@
+using Xunit;
+
+// WinForms under parallel tests crashes Mono.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
