@@ -66,7 +66,7 @@ namespace LannoNex.PowerControls
                 requestStream.Close();
 
                 // Exceptions with WebRequest seem to be thrown later, i.e. not during initial creation and initialization.
-                WebResponse webResponse = autodiscoverRequest.GetResponse();
+                using (WebResponse webResponse = autodiscoverRequest.GetResponse())
                 autodiscoverResponse = DeserializeResponse(webResponse.GetResponseStream());
             }
             catch (WebException webExcept)

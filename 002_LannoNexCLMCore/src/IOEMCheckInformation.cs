@@ -34,7 +34,7 @@ namespace LannoNex.CLM.Core
         /// <returns>
         /// Returns an OEM licensee for the main OEM community
         /// </returns>
-        IOEMLicenseChecker GetOEMLicensee(CLMCLS.EncryptionDictionary encryption);
+        IOEMLicenseChecker GetOEMLicensee(Valnenix.CLM.CLS.EncryptionDictionary encryption);
 
         /// <summary>
         /// Gets the Parent window, used for displaying message  boxes
@@ -44,6 +44,6 @@ namespace LannoNex.CLM.Core
         /// The license data provider from the licensing module, exposed so OEM checkers can reach
         /// license data through the same check information object.
         /// </summary>
-        CLMCLS.ILicenseDataProvider LicenseDataProvider { get; }
+        Valnenix.CLM.CLS.Interfaces.ILicenseDataProvider LicenseDataProvider { get; }
     }
 }

@@ -4,9 +4,9 @@ namespace LannoNex.CLM.Core
 
     /// <summary>
     /// This is the interface that OEM license checkers must implement. This interface extends the 
-    /// CLMCLS.IOemValidAgentChecker interface
+    /// Valnenix.CLM.CLS.Interfaces.IOemValidAgentChecker interface
     /// </summary>
-    public interface IOEMLicenseChecker : CLMCLS.IOemValidAgentChecker
+    public interface IOEMLicenseChecker : Valnenix.CLM.CLS.Interfaces.IOemValidAgentChecker
     {
         #region Public Properties
 

@@ -5,7 +5,8 @@ using System.Resources;
 using System.Threading;
 using System.Windows.Forms;
 
-using Valnenix.Config.ConfigTokens;
+using Config.ConfigTokens;
+using Valnenix.BrandConfig;
 
 namespace Valnenix.CLM.Tokeniser
 {
@@ -29,8 +30,7 @@ namespace Valnenix.CLM.Tokeniser
             Dictionary<string, string> dictionary = new Dictionary<string, string>();
             foreach (TokenNameValuePair token in tokens)
             {
-                // Every token must be string-typed; any other kind makes this cast throw.
-                TokenNameValuePair<string> stringToken = (TokenNameValuePair<string>)token;
+                TokenNameValuePair stringToken = token;
                 // The doubled braces escape to literals, so a token named Title becomes the key
                 // "{Title}". A duplicate name makes Add throw.
                 dictionary.Add(string.Format(@"{{{0}}}", stringToken.TokenName), stringToken.TokenValue);

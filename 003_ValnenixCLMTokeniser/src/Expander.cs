@@ -13,11 +13,14 @@ namespace Valnenix.CLM.Tokeniser {
         }
 
         /// <summary>
-        /// Init must run first, or ourExpander is null here. Text without "{" is returned
-        /// unchanged.
+        /// The first text holding "{" runs Init unless a caller already did. Text without "{" is
+        /// returned unchanged.
         /// </summary>
         public static string ExpandTokenisedString(string tokenisedString) {
             if (tokenisedString.Contains("{")) {
+                if (ourExpander == null) {
+                    Init();
+                }
                 return ourExpander.ExpandATokenisedString(tokenisedString);
             } else {
                 return tokenisedString;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.ComponentModel;
-using LannoNex.Controls.DataGridViewCells;
 
 namespace LannoNex.Controls
 {

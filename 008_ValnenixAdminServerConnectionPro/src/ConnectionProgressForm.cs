@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Valnenix.AdminServer.Common.Cam;
+using LannoNex.AdminServer.Common.Cam;
 using Valnenix.AdminServer.Tokeniser;
+using Expander = LannoNex.AdminServer.Common.Tokeniser.Expander;
+using General = LannoNex.General;
 
 namespace Valnenix.AdminServer.ConnectionProgress
 {

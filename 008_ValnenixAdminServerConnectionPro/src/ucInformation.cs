@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.ComponentModel;
-using Valnenix.General;
+using General = LannoNex.General;
 
 namespace Valnenix.AdminServer.ConnectionProgress
 {

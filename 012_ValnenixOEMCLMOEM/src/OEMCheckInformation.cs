@@ -8,9 +8,9 @@ using Valnenix.CLM.CLS;
 using Valnenix.CLM.CLS.Exceptions;
 using Valnenix.CLM.CLS.Interfaces;
 using Valnenix.CLM.OCA;
-using Valnenix.CLM.SharedTypes;
-using Valnenix.Diagnostics;
-using Valnenix.OEM.CLM.Core;
+using PowerControlsAgents = Valnenix.CLM.SharedTypes.PowerControlsAgents;
+using LannoNex.Diagnostics;
+using LannoNex.CLM.Core;
 
 namespace Valnenix.OEM.CLM.OEM
 {
@@ -42,6 +42,14 @@ namespace Valnenix.OEM.CLM.OEM
             {
                 return this.executableDirectory;
             }
+        }
+
+        /// <summary>
+        /// Drops the cached checker, so the next GetOEMLicensee creates and checks it again.
+        /// </summary>
+        public void ResetOEMLicenseChecker()
+        {
+            licensee = null;
         }
 
         /// <summary>
@@ -81,6 +89,7 @@ namespace Valnenix.OEM.CLM.OEM
             }
             catch ( Exception e ) {
                 Logger.Write( string.Format( "Failed to create the {0} OEM checker. '{1}'", oemCheckerTypeFullName, e.Message ), TraceLevel.Error );
+                licensee = null;
             }
             finally {
 #region Trace
@@ -88,8 +97,8 @@ namespace Valnenix.OEM.CLM.OEM
 #endregion
             }
 
-            // Reached with null when the factory returned null, the factory threw, or the
-            // compatibility check rejected the checker.
+            // Reached with null when the factory returned null, the factory or the compatibility
+            // check threw, or the compatibility check rejected the checker.
             if ( null == licensee ) {
                 throw new LicensingException( 11, "OCA Failure" );
             }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using Valnenix.Diagnostics;
+using LannoNex.Diagnostics;
 
 namespace Valnenix.OEM.CLM.OEM
 {

@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Diagnostics;
 
-using Valnenix.Diagnostics;
+using LannoNex.Diagnostics;
 using Valnenix.CLM.SharedTypes;
 using PowerControlsAgent = Valnenix.CLM.SharedTypes.PowerControlsAgents.PowerControlsAgent;
 

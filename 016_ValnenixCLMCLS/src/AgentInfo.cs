@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using Valnenix.Diagnostics;
+using LannoNex.Diagnostics;
 using Valnenix.CLM.SharedTypes;
 using Valnenix.CLM.CLS.Interfaces;
 using PowerControlsAgent = Valnenix.CLM.SharedTypes.PowerControlsAgents.PowerControlsAgent;

@@ -1,8 +1,9 @@
 using System;
 using Valnenix.CLM.CLS;
-using Valnenix.Diagnostics;
+using LannoNex.Diagnostics;
 using Valnenix.CLM.SharedTypes.ApplicationSuiteIds;
 using Valnenix.CLM.SharedTypes.ApplicationIds;
+using ApplicationId = Valnenix.CLM.SharedTypes.ApplicationIds.ApplicationId;
 
 
 namespace Valnenix.CLM.CLS

@@ -1,6 +1,6 @@
 using System;
 using Valnenix.CLM.CLS;
-using Valnenix.Diagnostics;
+using LannoNex.Diagnostics;
 using Valnenix.BrandConfig;
 
 namespace Valnenix.CLM.CLS

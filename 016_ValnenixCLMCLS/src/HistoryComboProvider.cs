@@ -2,7 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.Globalization;
 using Valnenix.BrandSpecificServices.Services;
-using Valnenix.Controls;
+using LannoNex.Controls;
 
 namespace Valnenix.CLM.CLS
 {

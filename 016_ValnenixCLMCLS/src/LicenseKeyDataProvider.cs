@@ -11,7 +11,7 @@ namespace Valnenix.CLM.CLS
     using Valnenix.CLM.CLS.Interfaces;
     using Valnenix.CLM.SharedTypes.Rules;
     using Valnenix.CLM.Tokeniser;
-    using Valnenix.Diagnostics;
+    using LannoNex.Diagnostics;
     using Valnenix.SLK;
 
     /// <summary>

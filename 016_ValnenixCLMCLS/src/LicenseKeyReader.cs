@@ -7,7 +7,7 @@ using Valnenix.CLM.SharedTypes;
 using Valnenix.CLM.SharedTypes.PowerControlsAgents;
 using Valnenix.CLM.SharedTypes.Rules;
 using Valnenix.CLM.CLS.Interfaces;
-using Valnenix.Diagnostics;
+using LannoNex.Diagnostics;
 using Valnenix.SLK;
 
 namespace Valnenix.CLM.CLS

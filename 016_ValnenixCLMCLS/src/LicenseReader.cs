@@ -11,7 +11,7 @@ namespace Valnenix.CLM.CLS {
 	using Valnenix.CLM.SharedTypes;
 	using Valnenix.CLM.SharedTypes.PowerControlsAgents;
 	using Valnenix.CLM.SharedTypes.Rules;
-	using Valnenix.Diagnostics;
+	using LannoNex.Diagnostics;
 
 	/// <summary>
 	/// This reads licence values through an ILicenseDataProvider. Each getter returns false on

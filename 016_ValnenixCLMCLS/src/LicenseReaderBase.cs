@@ -7,7 +7,7 @@ namespace Valnenix.CLM.CLS
     using Valnenix.CLM.CLS.Exceptions;
     using Valnenix.CLM.CLS.Interfaces;
     using Valnenix.CLM.SharedTypes.PowerControlsAgents;
-    using Valnenix.Diagnostics;
+    using LannoNex.Diagnostics;
 
     /// <summary>
     /// This is the base class for readers.

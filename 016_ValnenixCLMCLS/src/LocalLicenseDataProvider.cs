@@ -10,7 +10,7 @@ using System.Text;
 using Valnenix.CLM.SharedTypes.Rules;
 using Valnenix.CLM.CLS.Interfaces;
 using SLK = Valnenix.SLK;
-using Valnenix.Diagnostics;
+using LannoNex.Diagnostics;
 using Exceptions = Valnenix.CLM.CLS.Exceptions;
 
 #endregion

@@ -9,7 +9,7 @@ namespace Valnenix.CLM.CLS
     using Valnenix.CLM.CLS.Interfaces;
     using Valnenix.CLM.SharedTypes.Rules;
     using Valnenix.CLM.Tokeniser;
-    using Valnenix.Diagnostics;
+    using LannoNex.Diagnostics;
 
     /// <summary>
     /// License data provider used when no license is present.

@@ -7,7 +7,7 @@ namespace Valnenix.CLM.CLS
     using Valnenix.CLM.CLS.Interfaces;
     using Valnenix.CLM.SharedTypes.PowerControlsAgents;
     using Valnenix.CLM.SharedTypes.Rules;
-    using Valnenix.Diagnostics;
+    using LannoNex.Diagnostics;
 
     /// <summary>
     /// The no-license license reader :)

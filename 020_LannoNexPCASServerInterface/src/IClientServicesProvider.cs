@@ -21,6 +21,8 @@ namespace LannoNex.PCAS.ServerInterface
     public enum CommandObjectType
     {
         CommandObject_Config,
-        CommandObject_Service
+        CommandObject_Service,
+        FTCAPI,
+        XMLContainer
     };
 }

@@ -1,7 +1,7 @@
 using Valnenix.BrandConfig;
 using Valnenix.CLM.CLS.Interfaces;
 using Valnenix.CLM.SharedTypes.PowerControlsAgents;
-using Valnenix.OEM.CLM.Core;
+using LannoNex.CLM.Core;
 
 namespace Valnenix.CLM.OCA.A51
 {
@@ -48,13 +48,13 @@ namespace Valnenix.CLM.OCA.A51
         /// <summary>
         /// Every path is accepted for this edition.
         /// </summary>
-        public bool IsAValidOEMPath(IOEMCheckInformation oemInformation, string sourceId, out string errorMessage)
+        public bool IsAValidOEMPath(IOEMCheckInformation oemInformation, string sourceId, bool promptForCredentials, out string errorMessage)
         {
             errorMessage = "";
             return true;
         }
 
-        public bool IsOkayToRun(OEM.CLM.Core.IOEMCheckInformation oemInformation, out string errorMessage)
+        public bool IsOkayToRun(IOEMCheckInformation oemInformation, out string errorMessage)
         {
             errorMessage = string.Empty;
             return true;

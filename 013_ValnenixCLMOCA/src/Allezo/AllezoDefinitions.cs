@@ -1,4 +1,4 @@
-using Valnenix.Diagnostics;
+using LannoNex.Diagnostics;
 using System;
 
 namespace Valnenix.CLM.OCA.Allezo { 

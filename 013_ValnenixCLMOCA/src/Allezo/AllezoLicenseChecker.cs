@@ -1,7 +1,7 @@
 using Valnenix.BrandConfig;
 using Valnenix.CLM.CLS.Interfaces;
 using Valnenix.CLM.SharedTypes.PowerControlsAgents;
-using Valnenix.OEM.CLM.Core;
+using LannoNex.CLM.Core;
 
 namespace Valnenix.CLM.OCA.Allezo
 {
@@ -40,7 +40,7 @@ namespace Valnenix.CLM.OCA.Allezo
             }
         }
 
-        public bool IsAValidOEMPath(IOEMCheckInformation oemInformation, string sourceId, out string errorMessage)
+        public bool IsAValidOEMPath(IOEMCheckInformation oemInformation, string sourceId, bool promptForCredentials, out string errorMessage)
         {
             // sourceId is not used; the only path check is the license key validation.
             return AllezoChecker.Check(oemInformation, out errorMessage);
@@ -49,7 +49,7 @@ namespace Valnenix.CLM.OCA.Allezo
         /// <summary>
         /// No extra run-time check for this edition; it always allows running.
         /// </summary>
-        public bool IsOkayToRun(OEM.CLM.Core.IOEMCheckInformation oemInformation, out string errorMessage)
+        public bool IsOkayToRun(IOEMCheckInformation oemInformation, out string errorMessage)
         {
             errorMessage = string.Empty;
             return true;

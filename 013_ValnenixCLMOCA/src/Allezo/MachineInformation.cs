@@ -1,5 +1,5 @@
 using Microsoft.Win32;
-using Valnenix.Diagnostics;
+using LannoNex.Diagnostics;
 using System;
 using System.Diagnostics;
 using System.IO;

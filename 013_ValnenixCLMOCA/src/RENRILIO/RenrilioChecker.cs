@@ -1,5 +1,5 @@
 using System.Runtime.InteropServices;
-using Valnenix.Diagnostics;
+using LannoNex.Diagnostics;
 using Valnenix.CLM.CLS.Interfaces;
 
 namespace Valnenix.CLM.OCA.RENRILIO

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Runtime.Serialization;
-using Valnenix.Diagnostics;
+using LannoNex.Diagnostics;
 
 namespace Valnenix.CLM.CLS.Exceptions
 {
@@ -11,6 +11,16 @@ namespace Valnenix.CLM.CLS.Exceptions
     /// </summary>
     public class LicensingException : Exception
     {
+        /// <summary>
+        /// Error kinds of the licence-key and no-licence providers; the value is the error code.
+        /// </summary>
+        public enum ExceptionType
+        {
+            UnknownError = 1,
+            Invalid,
+            UnsupportedProduct,
+        }
+
         int errorCode;
         public int ServerSideReservedErrorCode = int.MaxValue;
 
@@ -20,6 +30,12 @@ namespace Valnenix.CLM.CLS.Exceptions
             this.errorCode = errorCode;
             Logger.Write("Exception:" + message);
         }
+
+        public LicensingException(ExceptionType exceptionType, string message)
+            : this((int)exceptionType, message) { }
+
+        public LicensingException(LicensingErrorCode errorCode, string message)
+            : this((int)errorCode, message) { }
 
         public LicensingException(string message)
             : base(message)
@@ -54,5 +70,15 @@ namespace Valnenix.CLM.CLS.Exceptions
                 return errorCode;
             }
         }
+    }
+
+    /// <summary>
+    /// Error kinds of the licence-file provider; the value is the error code.
+    /// </summary>
+    public enum LicensingErrorCode
+    {
+        Unknown = 101,
+        MissingLicense,
+        BadLicense,
     }
 }

@@ -1,8 +1,8 @@
-using Valnenix.Diagnostics;
+using LannoNex.Diagnostics;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Valnenix.General;
+using LannoNex.General;
 
 namespace Valnenix.CLM.CLS.Hasp
 {

@@ -1,5 +1,5 @@
 using Aladdin.HASP;
-using Valnenix.Diagnostics;
+using LannoNex.Diagnostics;
 using System;
 
 namespace Valnenix.CLM.CLS.Hasp

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Collections.ObjectModel;
 using System.Xml;
 using Valnenix.CLM.CLS.Interfaces;
-using Valnenix.Diagnostics;
+using LannoNex.Diagnostics;
 
 namespace Valnenix.CLM.CLS.Hasp
 {

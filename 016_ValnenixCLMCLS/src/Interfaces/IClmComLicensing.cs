@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Valnenix.CLM.SharedTypes.ApplicationIds;
+using ApplicationId = Valnenix.CLM.SharedTypes.ApplicationIds.ApplicationId;
 using Valnenix.CLM.SharedTypes.ApplicationSuiteIds;
 using Valnenix.CLM.SharedTypes.ClientErrorCodes;
 using Valnenix.CLM.SharedTypes.PowerControlsAgents;

@@ -2,6 +2,7 @@
 
 using System;
 using System.Collections.ObjectModel;
+using Valnenix.CLM.SharedTypes.Rules;
 
 #endregion
 
@@ -34,6 +35,8 @@ namespace Valnenix.CLM.CLS.Interfaces
         /// <param name="decode">whether the value is to be decoded</param>
         /// <returns>license module</returns>
         ReadOnlyCollection<string> GetSection(string sectionTitle, bool decode);
+        // Perform validation also
+        ReadOnlyCollection<string> GetSection(string sectionTitle, bool encrypted, bool performValidation);
 
         /// <summary>
         /// gets the specified value found within the specified section in the license file.
@@ -44,5 +47,14 @@ namespace Valnenix.CLM.CLS.Interfaces
         /// <param name="optional">Indicates whether the value is optional or not.</param>
         /// <returns>Returns a string containing the specified value.  This will return an empty string if the section or value is not found and the value is specified as optional.</returns>
         string GetValue(string sectionTitle, string valuePrefix, bool decode, bool optional);
+
+        Enforcements Enforcement { get; }
+
+        EncryptionDictionary EncryptionMap { get; }
+
+        ReadOnlyCollection<string> VersionCompatibility { get; }
+
+        string ProductName { get; }
+        string LicenseString { get; }
     }
 }

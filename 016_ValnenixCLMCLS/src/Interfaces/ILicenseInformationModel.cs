@@ -1,4 +1,4 @@
-using Valnenix.Controls;
+using LannoNex.Controls;
 using Valnenix.CLM.SharedTypes.ClientErrorCodes;
 
 namespace Valnenix.CLM.CLS.Interfaces

@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Windows.Forms;
 
-using Valnenix.General;
+using LannoNex.General;
 
 namespace Valnenix.CLM.CLS.Interfaces
 {

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using Valnenix.General;
+using LannoNex.General;
 
 namespace Valnenix.CLM.CLS.UserControls
 {

@@ -8,10 +8,10 @@ using System.Windows.Forms;
 using Valnenix.BrandSpecificServices.Services;
 using Valnenix.CLM.CLS.Interfaces;
 using Valnenix.CLM.Tokeniser;
-using Valnenix.Controls;
-using Valnenix.Controls.Licensing;
-using Valnenix.Diagnostics;
-using Valnenix.General;
+using LannoNex.Controls;
+using LannoNex.Controls.Licensing;
+using LannoNex.Diagnostics;
+using LannoNex.General;
 
 namespace Valnenix.CLM.CLS.UserControls
 {
@@ -88,7 +88,7 @@ namespace Valnenix.CLM.CLS.UserControls
 				acceleratorOrganiser.SetAcceleratedStringForControlText(btnBuyNow, btnBuyNow.Text);
 
 				defaultSetup.SetButtons(btnClose, btnCancel);
-				ValnenixDefaultDlg.Setup(this, btnClose, btnCancel, false, true, FormStartPosition.CenterParent);
+				LannoNexDefaultDlg.Setup(this, btnClose, btnCancel, false, true, FormStartPosition.CenterParent);
 				myLicenseNameTouched = false;
 			}
 			enterPressed = false;
@@ -546,7 +546,7 @@ namespace Valnenix.CLM.CLS.UserControls
             this.pnlOEM = new System.Windows.Forms.Panel();
             this.pnlLicenseFileName = new System.Windows.Forms.Panel();
             this.comboBox_Location = new System.Windows.Forms.ComboBox();
-            this.hddLicenseFileName = new Valnenix.Controls.HistoryComboBox();
+            this.hddLicenseFileName = new LannoNex.Controls.HistoryComboBox();
             this.labelLocation = new System.Windows.Forms.Label();
             this.lblFileName = new System.Windows.Forms.Label();
             this.btnBrowse = new System.Windows.Forms.Button();

@@ -2,8 +2,8 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Valnenix.General;
-using Valnenix.Diagnostics;
+using LannoNex.General;
+using LannoNex.Diagnostics;
 
 namespace Valnenix.CLM.OEM
 {

@@ -58,7 +58,7 @@ namespace LannoNex.AdminServer.Common.Cam
                         {
                             machineNames += itemSeparator;
                         }
-                        machineNames += StringOperations.BracketString(new ServerInfo(serviceBindingInformation , ServerInfo.ServerLocationSource.ActiveDirectory).ToString());
+                        machineNames += StringOperations.BracketString(new ServerInfo(serviceBindingInformation , ServerInfo.ServerLocationSource.ActiveDirectoryServices).ToString());
                     }
                 }
             }
@@ -96,7 +96,7 @@ namespace LannoNex.AdminServer.Common.Cam
                         DirectoryEntry entry = searchResult.GetDirectoryEntry();
                         string serviceBindingInformation = (string)entry.Properties["serviceBindingInformation"].Value;
 
-                        serverInfo = new ServerInfo(serviceBindingInformation, ServerInfo.ServerLocationSource.ActiveDirectory);
+                        serverInfo = new ServerInfo(serviceBindingInformation, ServerInfo.ServerLocationSource.ActiveDirectoryServices);
 
                         // Check persisted lists for presence of added server before accepting it
 
@@ -166,7 +166,7 @@ namespace LannoNex.AdminServer.Common.Cam
 
                     try
                     {
-                        serverAddress = new ServerInfo(serviceBindingInformation, PCAS.ServerInterface.ServerInfo.ServerLocationSource.ActiveDirectory);
+                        serverAddress = new ServerInfo(serviceBindingInformation, PCAS.ServerInterface.ServerInfo.ServerLocationSource.ActiveDirectoryServices);
 
                         failedAddresses.Add(new ConnectionFailureInfo(serverAddress));
                     }

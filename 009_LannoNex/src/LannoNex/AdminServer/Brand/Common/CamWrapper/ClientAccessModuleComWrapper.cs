@@ -50,17 +50,14 @@ namespace LannoNex.AdminServer.Brand.Common.CamWrapper
 
         public bool GetArrayOfServiceInformationStrings(out string[] serviceInformationStringArray)
         {
-            // An out parameter has to be assigned before it can be passed as ref. If the gateway
-            // never sets it, the caller receives null.
             serviceInformationStringArray = null;
-            return myGateway.GetArrayOfServiceInformationStrings(ref serviceInformationStringArray);
+            return myGateway.GetArrayOfServiceInformationStrings(out serviceInformationStringArray);
         }
 
         public bool OpenServicesByStringArrays(string[] serviceInformationStringArray, out string[] serviceSessionInformationStringArray)
         {
             serviceSessionInformationStringArray = null;
-            // The result is always reset to null first, so no input value reaches the gateway.
-            return myGateway.OpenServicesByStringArrays(serviceInformationStringArray, ref serviceSessionInformationStringArray);
+            return myGateway.OpenServicesByStringArrays(serviceInformationStringArray, out serviceSessionInformationStringArray);
         }
 
         public bool DoServiceCommand(uint sessionNumber, 
@@ -70,7 +67,7 @@ namespace LannoNex.AdminServer.Brand.Common.CamWrapper
         {
             // Results start as null, so a command that produces nothing returns null.
             commandResults = null;
-            return myGateway.DoServiceCommand(sessionNumber, serviceCommandID, commandParameters, ref commandResults);
+            return myGateway.DoServiceCommand(sessionNumber, serviceCommandID, commandParameters, out commandResults);
         }
 
         /// <summary>

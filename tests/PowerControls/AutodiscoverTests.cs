@@ -1,0 +1,85 @@
+using System;
+using System.Net;
+using AutodiscoverStandIn;
+using LannoNex.PowerControls;
+using Xunit;
+
+namespace LannoNex.Tests.PowerControls
+{
+    /// <summary>001's Autodiscover client against the stand-in endpoint (stubs/AutodiscoverStandIn), started in-process on a free port.</summary>
+    public class AutodiscoverTests : IDisposable
+    {
+        private readonly StandInServer myServer = new StandInServer(0);
+        private readonly string myUrl;
+
+        public AutodiscoverTests()
+        {
+            myServer.Start();
+            myUrl = "http://127.0.0.1:" + myServer.Port + "/autodiscover/autodiscover.xml";
+        }
+
+        public void Dispose()
+        {
+            myServer.Stop();
+        }
+
+        [Fact]
+        public void QueryReturnsAccountDataAndProtocols()
+        {
+            var request = new AutodiscoverRequest();
+
+            Assert.True(request.QueryAutodiscoverUrl(myUrl, "Sam.Ortiz@corp.example"));
+            Assert.Equal("Sam Ortiz", request.DisplayName);
+            Assert.Equal("settings", request.Action);
+            Assert.Equal(3, request.GetProtocolCount());
+            Assert.Equal("mbx02.corp.example", request.GetServer(request.GetFirstProtocolIndex("exch")));
+            int expr = request.GetFirstProtocolIndex("EXPR");
+            Assert.Equal("mail.corp.example", request.GetServer(expr));
+            Assert.Equal("On", request.GetSSL(expr));
+            Assert.Equal("Ntlm", request.GetAuthPackage(expr));
+            Assert.Equal(-1, request.GetNextProtocolIndex());
+            Assert.False(request.IsErrorResponseReturned());
+            Assert.Equal(0, request.ErrorCode);
+        }
+
+        [Fact]
+        public void UnknownAddressGetsTheErrorReply()
+        {
+            var request = new AutodiscoverRequest();
+
+            Assert.False(request.QueryAutodiscoverUrl(myUrl, "nobody@corp.example"));
+            Assert.True(request.IsErrorResponseReturned());
+            Assert.Equal(600, request.ErrorCode);
+            Assert.Null(request.DisplayName);
+            Assert.Equal(0, request.GetProtocolCount());
+        }
+
+        [Fact]
+        public void RepeatedQueriesToOneEndpointAreAllAnswered()
+        {
+            for (int i = 0; i < 4; i++)
+            {
+                Assert.True(new AutodiscoverRequest().QueryAutodiscoverUrl(myUrl, "lee.chan@branch.example"), "query " + i);
+            }
+        }
+
+        // The probe asks for http://autodiscover.<domain>/... on port 80; the run points it at the stand-in as the
+        // default HTTP proxy, the setting 001's request leaves to its caller.
+        [Theory]
+        [InlineData("jo.baxter@corp.example", "https://autodiscover.corp.example/autodiscover/autodiscover.xml")]
+        [InlineData("jo.baxter@elsewhere.example", null)]
+        public void QueryRedirectUrlReturnsTheHttpsRedirect(string address, string expected)
+        {
+            IWebProxy saved = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", myServer.Port);
+            try
+            {
+                Assert.Equal(expected, new AutodiscoverRequest().QueryRedirectUrl(address, null));
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = saved;
+            }
+        }
+    }
+}
