@@ -963,6 +963,7 @@ namespace LannoNex.Controls {
 			dataGridViewCellStyle1.WrapMode = DataGridViewTriState.False;
 			this.ColumnHeadersDefaultCellStyle = dataGridViewCellStyle1;
 			this.EnableHeadersVisualStyles = false;
+			this.AllowUserToAddRows = false;
 			this.VirtualMode = true;
 			this.Enter += new EventHandler(this.LannoNexDataGridView_Enter);
 			this.CellValueNeeded += new DataGridViewCellValueEventHandler(this.LannoNexDataGridView_CellValueNeeded);

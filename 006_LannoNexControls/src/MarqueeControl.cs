@@ -27,20 +27,20 @@ namespace LannoNex.Controls
             this.lblStatus.Multiline = true;
             this.lblStatus.Name = "lblStatus";
             this.lblStatus.ReadOnly = true;
-            this.lblStatus.Size = new Size(425, 20);
+            this.lblStatus.Size = new Size(440, 20);
             this.lblStatus.TabStop = false;
 
             this.marqueeBar.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             this.marqueeBar.Location = new Point(0, 25);
             this.marqueeBar.MarqueeAnimationSpeed = 50;
             this.marqueeBar.Name = "marqueeBar";
-            this.marqueeBar.Size = new Size(425, 15);
+            this.marqueeBar.Size = new Size(440, 15);
             this.marqueeBar.Style = ProgressBarStyle.Marquee;
 
             this.Controls.Add(this.lblStatus);
             this.Controls.Add(this.marqueeBar);
             this.Name = "MarqueeControl";
-            this.Size = new Size(430, 45);
+            this.Size = new Size(445, 45);
             this.ResumeLayout(false);
 
             this.lineHeight = this.lblStatus.Height;

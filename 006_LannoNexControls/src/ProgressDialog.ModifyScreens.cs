@@ -209,7 +209,7 @@ namespace LannoNex.Controls
 
                 this.panel1.Controls.Add(pc.Control);
 
-                pc0.Width = ((ProgressControl) pc).Width;
+                pc0.Width = pc.Control.Width;
                 panel1.Height += CANCEL_BUTTON_BUFFER;
             }
 

@@ -127,8 +127,8 @@ namespace Valnenix.CLM.CLS
                 int agentKey = AgentNameProvider.GetNumericRepresentationForAgentID(agentId);
 
                 // Perform a 'bitwise-and' operation the valid agent keys number, and the bit that represents
-                // the numeric value for the string, agent ID.
-                licenseKeySaysAgentIsPresent = (agentKeyValue & agentKey) != 0;
+                // the numeric value for the string, agent ID. An agent without a bit (-1) is not licensed.
+                licenseKeySaysAgentIsPresent = agentKey != -1 && (agentKeyValue & agentKey) != 0;
             }
             catch (LicensingException licensingException)
             {

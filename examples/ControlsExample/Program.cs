@@ -182,8 +182,6 @@ namespace ControlsExample
             return b;
         }
 
-        // ----- the auto run: each step runs on the UI thread from a timer until it returns true -----
-
         public DemoGrid Grid { get { return grid; } }
         public DemoTree Tree { get { return tree; } }
         public TextBox LogBox { get { return log; } }

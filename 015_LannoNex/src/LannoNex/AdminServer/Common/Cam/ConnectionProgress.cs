@@ -46,28 +46,32 @@ namespace LannoNex.AdminServer.Common.Cam
         /// </summary>
         private static IConnectionProgress LoadProgressForm(string progressAssemblyName)
         {
+            Type formType = null;
             try
             {
-                foreach (Type type in Assembly.Load(progressAssemblyName).GetExportedTypes())
+                formType = Array.Find(Assembly.Load(progressAssemblyName).GetExportedTypes(), delegate(Type type)
                 {
-                    if (type.IsClass && !type.IsAbstract && typeof(IConnectionProgress).IsAssignableFrom(type))
-                    {
-                        IConnectionProgress progressForm = (IConnectionProgress)Activator.CreateInstance(type);
-                        if (progressForm.CreateForm())
-                        {
-                            progressForm.UnderlyingForm.Text = Expander.ExpandTokenisedString(TokenisedStrings.MSG_CONNECTION_PROGRESS);
-                            return progressForm;
-                        }
-                        progressForm.UnderlyingForm.Dispose();
-                    }
-                }
-                Logger.Write(string.Format("No connection progress window in '{0}'.", progressAssemblyName));
+                    return type.IsClass && !type.IsAbstract && typeof(IConnectionProgress).IsAssignableFrom(type);
+                });
             }
             catch (Exception e)
             {
                 Logger.Write(string.Format("Connection progress assembly '{0}' not loaded: {1}", progressAssemblyName, e.Message));
             }
-            return null;
+            if (formType == null)
+            {
+                Logger.Write(string.Format("No connection progress window in '{0}'.", progressAssemblyName));
+                return null;
+            }
+
+            IConnectionProgress progressForm = (IConnectionProgress)Activator.CreateInstance(formType);
+            if (!progressForm.CreateForm())
+            {
+                progressForm.UnderlyingForm.Dispose();
+                return null;
+            }
+            progressForm.UnderlyingForm.Text = Expander.ExpandTokenisedString(TokenisedStrings.MSG_CONNECTION_PROGRESS);
+            return progressForm;
         }
 
         public bool ConsoleMode
