@@ -19,13 +19,13 @@ namespace Valnenix.CLM.OCA
         }
 
         /// <summary>
-        /// No check on the computer for the checkers here: an OEM checker binds its license to a
-        /// machine in its path check.
+        /// The checkers here hold no check on the computer, so none is passed: an OEM checker binds
+        /// its license to a machine in its path check.
         /// </summary>
         public bool IsAValidOemComputer(IOEMCheckInformation oemInformation, string machineNameOrAddress, out string errorMessage)
         {
-            errorMessage = string.Empty;
-            return true;
+            errorMessage = "The computer cannot be checked for an OEM license.";
+            return false;
         }
     }
 }

@@ -63,13 +63,13 @@ namespace ControlsExample
             Step("progress", () => Later(() => f.RunProgress(false)));
             Step("progress shown", () => Open<ProgressDialog>() != null && Status(Open<ProgressDialog>()).Contains("of 50")
                 && Do(() => Shot("progress-dialog")));
-            Step("progress done", () => f.LogBox.Text.Contains("cancelled False"));
+            Step("progress done", () => f.LogBox.Text.Contains("operation cancelled False"));
             Step("progress to cancel", () => Later(() => f.RunProgress(true)));
             Step("cancel", () => Open<ProgressDialog>() != null && Status(Open<ProgressDialog>()).Contains("of 50")
                 && Later(() => Click(Open<ProgressDialog>(), "btnCancel")));
             Step("cancel asked", () => Open<CancelDialog>() != null && Do(() => Shot("cancel-dialog")));
             Step("cancel yes", () => Do(() => Click(Open<CancelDialog>(), "yesButton")));
-            Step("cancelled", () => f.LogBox.Text.Contains("cancelled True"));
+            Step("cancelled", () => f.LogBox.Text.Contains("operation cancelled True"));
             Step("report", () => Later(f.RunReport));
             Step("report done", () => Open<ProgressReportDialog>() != null && Find<Button>(Open<ProgressReportDialog>(), "closeButton").Text == "Close"
                 && Do(() => Shot("progress-report-dialog")));

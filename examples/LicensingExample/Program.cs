@@ -127,8 +127,12 @@ namespace LicensingExample
             {
                 PlayWhenShown<LicenseInformationDialog>("licence-dialog", "btnClose", form =>
                 {
-                    Find<ComboBox>(form, "hddLicenseFileName").Text = typed;
-                    Find<ComboBox>(form, "comboBox_Location").SelectedIndex = 2;
+                    ComboBox licence = Find<ComboBox>(form, "hddLicenseFileName"), location = Find<ComboBox>(form, "comboBox_Location");
+                    licence.Focus();
+                    licence.Text = typed;
+                    // Leaving the licence box has the model check the licence.
+                    location.Focus();
+                    location.SelectedIndex = 2;
                 });
             }
             using (var dialog = new LicenseInformationDialog(dialogRegistry) { ShowBuyNowButton = true, ShowLocationDropDown = true })
