@@ -10,25 +10,21 @@ namespace LannoNex.Controls
     /// </summary>
     public class MarqueeControl : UserControl, IProgressControl
     {
-        private TextBox lblStatus;
+        private Label lblStatus;
         private ProgressBar marqueeBar;
         private int lineHeight;
 
         public MarqueeControl()
         {
-            this.lblStatus = new TextBox();
+            this.lblStatus = new Label();
             this.marqueeBar = new ProgressBar();
             this.SuspendLayout();
+            this.Size = new Size(445, 45);
 
             this.lblStatus.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-            this.lblStatus.BackColor = SystemColors.Control;
-            this.lblStatus.BorderStyle = BorderStyle.None;
             this.lblStatus.Location = new Point(0, 0);
-            this.lblStatus.Multiline = true;
             this.lblStatus.Name = "lblStatus";
-            this.lblStatus.ReadOnly = true;
             this.lblStatus.Size = new Size(440, 20);
-            this.lblStatus.TabStop = false;
 
             this.marqueeBar.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             this.marqueeBar.Location = new Point(0, 25);
@@ -40,7 +36,6 @@ namespace LannoNex.Controls
             this.Controls.Add(this.lblStatus);
             this.Controls.Add(this.marqueeBar);
             this.Name = "MarqueeControl";
-            this.Size = new Size(445, 45);
             this.ResumeLayout(false);
 
             this.lineHeight = this.lblStatus.Height;

@@ -264,9 +264,8 @@ namespace LannoNex.Controls
                 if (DialogResult.OK == this.saveTextReportDialog.ShowDialog(this))
                 {
                     fileName = this.saveTextReportDialog.FileName;
-                    // The folder is the text before the last backslash, so "C:\Reports\copy.txt"
-                    // gives "C:\Reports".
-                    string folderPath = fileName.Substring(0, fileName.LastIndexOf("\\"));
+                    // The folder of the chosen file, so "C:\Reports\copy.txt" gives "C:\Reports".
+                    string folderPath = Path.GetDirectoryName(fileName);
                     OnSaveReportPathChanged(new SaveReportPathChangedEventArgs(folderPath));
 
                     // Save to file

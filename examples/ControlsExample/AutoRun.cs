@@ -103,8 +103,12 @@ namespace ControlsExample
                 Console.WriteLine("FAILED at step '" + s.Key + "': " + ex);
                 Failed = true;
                 steps.Clear();
-                foreach (Form open in Application.OpenForms.Cast<Form>().Where(x => x != f).ToList()) open.Dispose();
-                f.Close();
+                Step("close", () => Do(() =>
+                {
+                    foreach (Form open in Application.OpenForms.Cast<Form>().Where(x => x != f).ToList()) open.Dispose();
+                    f.Close();
+                }));
+                waitUntil = DateTime.Now.AddSeconds(2);
             }
         }
 

@@ -3,12 +3,10 @@
 // report dialog over a background operation. `--auto` plays each job by itself, prints what happened and closes;
 // before each window it prints "SHOT <name>" and waits 2 s, so a script can take a screenshot.
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using LannoNex.Controls;
