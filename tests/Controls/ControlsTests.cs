@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using ControlsExample;
 using LannoNex.Controls;
 using Xunit;
 
@@ -99,7 +100,7 @@ namespace LannoNex.Tests.Controls
         [Fact]
         public void Grid_LoadsRowsFromTheProvider_SynchronouslyAndInTheBackground()
         {
-            TestGrid grid = new TestGrid();
+            DemoGrid grid = new DemoGrid();
             using (Ui.Host(grid))
             {
                 grid.LoadItems(new Provider("pear", "apple", "fig"), new Format());
@@ -122,7 +123,7 @@ namespace LannoNex.Tests.Controls
         [Fact]
         public void Grid_HeaderClick_SortsThroughTheProvider()
         {
-            TestGrid grid = new TestGrid();
+            DemoGrid grid = new DemoGrid();
             Provider provider = new Provider("pear", "apple", "fig");
             using (Ui.Host(grid))
             {
@@ -141,7 +142,7 @@ namespace LannoNex.Tests.Controls
         [Fact]
         public void Grid_ArrangeColumns_ChangesWhichColumnsShowAndTheirOrder()
         {
-            TestGrid grid = new TestGrid();
+            DemoGrid grid = new DemoGrid();
             Provider provider = new Provider("pear");
             using (Ui.Host(grid))
             {
@@ -171,7 +172,7 @@ namespace LannoNex.Tests.Controls
         [Fact]
         public void Tree_ExpandingANode_LoadsItsChildrenOnce()
         {
-            TestTree tree = new TestTree();
+            DemoTree tree = new DemoTree();
             Node root = new Node("root", 0);
             using (Ui.Host(tree))
             {
@@ -188,7 +189,7 @@ namespace LannoNex.Tests.Controls
         [Fact]
         public void Tree_RightClick_AsksForTheContextMenu_AndReportsTheItemClicked()
         {
-            TestTree tree = new TestTree();
+            DemoTree tree = new DemoTree();
             Node node = new Node("a", 1);
             ContextMenuStrip menu = new ContextMenuStrip();
             menu.Items.Add("Open");
@@ -213,7 +214,7 @@ namespace LannoNex.Tests.Controls
         [Fact]
         public void Tree_NodeDroppedOnAnother_IsReportedWithBothNodes()
         {
-            TestTree tree = new TestTree();
+            DemoTree tree = new DemoTree();
             Node source = new Node("source", 1), target = new Node("target", 1);
             ItemDroppedEventArgs dropped = null;
             tree.ItemDropped += (s, e) => dropped = e;
@@ -233,7 +234,7 @@ namespace LannoNex.Tests.Controls
         [Fact]
         public void HistoryComboBox_KeepsRecentStringsThroughItsProvider_NewestFirst_UpToItsMaximum()
         {
-            History history = new History();
+            DemoHistoryProvider history = new DemoHistoryProvider();
             HistoryComboBox combo = new HistoryComboBox { HistoryProvider = history, MaxHistoryCount = 3 };
             foreach (string s in new[] { "a", "b", "c", "a", "d" })
             {
@@ -297,30 +298,6 @@ namespace LannoNex.Tests.Controls
             Bitmap b = new Bitmap(w, h);
             using (Graphics g = Graphics.FromImage(b)) g.Clear(c);
             return b;
-        }
-
-        private class TestGrid : LannoNexDataGridView
-        {
-            public void HeaderClick(int column)
-            {
-                OnColumnHeaderMouseClick(new DataGridViewCellMouseEventArgs(column, -1, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)));
-            }
-        }
-
-        private class TestTree : LannoNexTreeView
-        {
-            public void RightClick(TreeNode n) { OnMouseClick(new MouseEventArgs(MouseButtons.Right, 1, n.Bounds.X + 5, n.Bounds.Y + 5, 0)); }
-
-            public void Drop(TreeNode source, TreeNode target)
-            {
-                DataObject data = new DataObject();
-                data.SetData("System.Object", false, source);
-                Point p = PointToScreen(new Point(target.Bounds.X + 5, target.Bounds.Y + 5));
-                DragEventArgs e = new DragEventArgs(data, 0, p.X, p.Y, DragDropEffects.Copy, DragDropEffects.None);
-                OnDragEnter(e);
-                OnDragOver(e);
-                OnDragDrop(e);
-            }
         }
 
         private class Node : LannoNexTreeNode
@@ -394,14 +371,6 @@ namespace LannoNex.Tests.Controls
         private class Format : ICellFormatProvider
         {
             public object GetFormattedValue(object value) { return "<" + value + ">"; }
-        }
-
-        private class History : IHistoryComboBoxProvider
-        {
-            private readonly StringCollection strings = new StringCollection();
-            public int Saves;
-            public StringCollection Strings { get { return strings; } }
-            public void Save() { Saves++; }
         }
     }
 }
