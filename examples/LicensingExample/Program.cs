@@ -1,6 +1,8 @@
 // Example: plays the host program of the licensing parts (016 and the parts it needs). It hands in what a host hands
 // in - the licence dialog's model and the registry service (Host.cs) - and runs each licensing job; each one reaches
 // the licence checks and stops there (refused, or free mode). No licence file, key or dongle data that passes is made.
+// It also does the host's part for the OEM checks (002, 012, 013): it takes the brand's OEM checker through
+// OEMCheckInformation and hands it to each reader, then prints the agents with their status and the checker's answers.
 // `--auto` fills in the licence dialog and the credentials prompt by itself; before pressing OK it prints
 // "SHOT <name>" and waits 2 s, so a script can take a screenshot.
 using System;
@@ -9,7 +11,11 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using LannoNex.Controls.Licensing;
+using System.Diagnostics;
+using LannoNex.CLM.Core;
+using Valnenix.BrandConfig;
 using Valnenix.CLM.CLS;
+using Valnenix.CLM.CLS.Exceptions;
 using Valnenix.CLM.CLS.Hasp;
 using Valnenix.CLM.CLS.Interfaces;
 using Valnenix.CLM.CLS.UserControls;
@@ -18,6 +24,7 @@ using Valnenix.CLM.SharedTypes.ApplicationIds;
 using Valnenix.CLM.SharedTypes.ApplicationSuiteIds;
 using Valnenix.CLM.SharedTypes.Rules;
 using Valnenix.CLM.Tokeniser;
+using Valnenix.OEM.CLM.OEM;
 using ApplicationId = Valnenix.CLM.SharedTypes.ApplicationIds.ApplicationId;
 
 namespace LicensingExample
@@ -34,8 +41,9 @@ namespace LicensingExample
             bool auto = args.Contains("--auto");
             string folder = Path.Combine(Path.GetTempPath(), "LicensingExample");
             Directory.CreateDirectory(folder);
-            // The host's map of product name to pass key and the edition flags it accepts.
-            var encryption = new EncryptionDictionary { { Product, "example pass key" } };
+            // The host's map of product name to pass key and the edition flags it accepts; its pass key carries the
+            // compatibility string of the brand's OEM checker.
+            var encryption = new EncryptionDictionary { { Product, "example pass key " + BrandResourceWrapper.BrandSpecific.Texts.IDS_BRAND_COMPAT_STRINGV } };
             var flags = new EnforcementDictionary { { Product, Enforcements.IsProduction | Enforcements.Mailboxes } };
             string badChecksum = Path.Combine(folder, "bad-checksum.ini");
             File.WriteAllText(badChecksum, "[Product]\nProduct=" + Product + "\n[SLN]\nSLN=EXAMPLE-0001\n[AUTHENTICATION]\n"
@@ -47,8 +55,36 @@ namespace LicensingExample
 
             var clientIdentifier = new ClientIdentifier((ApplicationSuiteId)0, (ApplicationId)0, 0, "Licensing Example", "1.0",
                 "Licensing Example\u2122 1.0");
-            // No OEM checker is handed in: free mode asks it nothing.
-            ILicenseReader freeMode = new NoLicenseReader(new AgentNameProvider(encryption), null, clientIdentifier);
+            // The brand's OEM checker, refused for a map whose pass keys do not carry its compatibility string. There is
+            // no main window, so none is handed in.
+            var oemInformation = new OEMCheckInformation(null, AppDomain.CurrentDomain.BaseDirectory,
+                LicenseDataProviderFactory.GetDataProvider(DataProviderTypes.NoLicense, null, null, null));
+            Job("OEM checker, map without the compatibility string", () =>
+            {
+                try
+                {
+                    return "returned " + oemInformation.GetOEMLicensee(new EncryptionDictionary { { Product, "example pass key" } });
+                }
+                catch (LicensingException e)
+                {
+                    return "refused, " + e.ErrorCode + " " + e.Message;
+                }
+            });
+            IOEMLicenseChecker checker = null;
+            Job("OEM checker, map with the compatibility string", () => "returned " + (checker = oemInformation.GetOEMLicensee(encryption)));
+            var agentNames = new AgentNameProvider(encryption);
+            ILicenseReader freeMode = new NoLicenseReader(agentNames, checker, clientIdentifier);
+            ReaderJobs("free mode", freeMode, oemInformation, checker);
+            foreach (var (type, licence, name) in new[] { (DataProviderTypes.IniFile, Path.Combine(folder, "absent.ini"), "INI licence file, missing"),
+                (DataProviderTypes.IniFile, badChecksum, "INI licence file, bad checksum"),
+                (DataProviderTypes.Key, "OTHER-23456789ABCDEFGHJKLMNPQRSTUVWXYZ", "licence key, unknown product") })
+            {
+                ILicenseDataProvider provider = LicenseDataProviderFactory.GetDataProvider(type, licence, encryption, flags);
+                using (ILicenseReader reader = LicenseReaderFactory.GetLicenseReader(provider, agentNames, checker, type == DataProviderTypes.Key))
+                {
+                    ReaderJobs(name, reader, new OEMCheckInformation(null, AppDomain.CurrentDomain.BaseDirectory, provider), checker);
+                }
+            }
             Job("free mode", () =>
             {
                 ILicenseDataProvider provider = LicenseDataProviderFactory.GetDataProvider(DataProviderTypes.NoLicense, null, null, null);
@@ -106,6 +142,36 @@ namespace LicensingExample
                 return "OK " + ok + ", domain '" + domain + "', user '" + user + "', password of " + password.Length + " characters";
             });
             return failed ? 1 : 0;
+        }
+
+        /// <summary>Prints the reader's agents with their status and the OEM checker's answers for the reader's licence.</summary>
+        private static void ReaderJobs(string name, ILicenseReader reader, IOEMCheckInformation information, IOEMLicenseChecker checker)
+        {
+            Job(name + ", Exchange agents", () => Agents(() => reader.GetPcexAgentNamesAndStatus()));
+            Job(name + ", SharePoint agents", () => Agents(reader.GetPcspAgentNamesAndStatus));
+            Job(name + ", SQL agents", () => Agents(reader.GetPcSqlAgentNamesAndStatus));
+            Job(name + ", OEM checker", () =>
+            {
+                string runMessage, pathMessage;
+                bool run = checker.IsOkayToRun(information, out runMessage);
+                bool path = checker.IsAValidOEMPath(information, "example source", false, out pathMessage);
+                return "okay to run " + run + " '" + runMessage + "', valid path " + path + " '" + pathMessage + "'";
+            });
+        }
+
+        /// <summary>The names with their status; an agent that has no name stops the list, and the line says where.</summary>
+        private static string Agents(Func<ReadOnlyCollection<string>> call)
+        {
+            try
+            {
+                return string.Join(", ", call());
+            }
+            catch (IndexOutOfRangeException e)
+            {
+                failed = true;
+                var asker = new StackTrace(e).GetFrames().Select(f => f.GetMethod()).First(m => m.DeclaringType != typeof(AgentNameProvider));
+                return "stops: " + e.Message + ", asked by " + asker.DeclaringType.Name + "." + asker.Name;
+            }
         }
 
         private static string Provider(DataProviderTypes type, string licence, EncryptionDictionary encryption, EnforcementDictionary flags)

@@ -24,7 +24,12 @@ namespace NaWrapperExample
                 return 1;
             }
             var checker = new NaServerAvailabilityChecker();
-            Console.WriteLine("Credentials work:       {0}", checker.CheckAvailability(address, user, password));
+            bool credentialsWork = checker.CheckAvailability(address, user, password);
+            Console.WriteLine("Credentials work:       {0}", credentialsWork);
+            if (!credentialsWork)
+            {
+                return 1;
+            }
             Console.WriteLine("Wrong password works:   {0}", checker.CheckAvailability(address, user, password + "-wrong"));
 
             INaServer server = new NaServerFactory().CreateServer(address, user, password);

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using LannoNex.Controls;
 using LicensingExample;
+using Valnenix.BrandConfig;
 using Valnenix.CLM.CLS;
 using Valnenix.CLM.CLS.Interfaces;
 using Valnenix.CLM.CLS.UserControls;
@@ -13,6 +14,7 @@ using Valnenix.CLM.SharedTypes.ApplicationSuiteIds;
 using Valnenix.CLM.SharedTypes.PowerControlsAgents;
 using Valnenix.CLM.SharedTypes.Rules;
 using Valnenix.CLM.Tokeniser;
+using Valnenix.OEM.CLM.OEM;
 using Xunit;
 using ApplicationId = Valnenix.CLM.SharedTypes.ApplicationIds.ApplicationId;
 
@@ -54,6 +56,21 @@ namespace LannoNex.Tests.LicensingJobs
             Assert.True(reader.GetListOfAgents(out agents));
             Assert.Empty(agents);
             Assert.False(reader.CheckAgentKey(PowerControlsAgent.CsiLicenseServer));
+        }
+
+        [Fact]
+        public void FreeModeWithTheBrandsOemCheckerListsTheSqlUmbrellaAgentWithItsStatus()
+        {
+            // As the example joins them: the brand's checker, taken with a map that carries its compatibility string.
+            var encryption = new EncryptionDictionary { { "Product", "key " + BrandResourceWrapper.BrandSpecific.Texts.IDS_BRAND_COMPAT_STRINGV } };
+            var information = new OEMCheckInformation(null, AppDomain.CurrentDomain.BaseDirectory,
+                LicenseDataProviderFactory.GetDataProvider(DataProviderTypes.NoLicense, null, null, null));
+            information.ResetOEMLicenseChecker();
+            var client = new ClientIdentifier((ApplicationSuiteId)0, (ApplicationId)0, 0, "App", "2.1", "App 2.1");
+            var reader = new NoLicenseReader(new AgentNameProvider(encryption), information.GetOEMLicensee(encryption), client);
+
+            Assert.Equal(new[] { BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_INACTIVE_PREFIX + BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_UMBRELLA_SQL },
+                reader.GetPcSqlAgentNamesAndStatus());
         }
 
         [Fact]

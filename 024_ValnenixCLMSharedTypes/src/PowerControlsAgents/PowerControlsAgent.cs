@@ -2,7 +2,8 @@ namespace Valnenix.CLM.SharedTypes.PowerControlsAgents
 {
     /// <summary>
     /// Identifies an agent (a licensable component). An agent key carries its ID in one byte, so
-    /// every value is in 0-255; each member has its own value, so no two meet in one switch.
+    /// every value is in 0-255. The callers name each umbrella agent (Exchange, SharePoint, SQL) under
+    /// four names, so those names share the umbrella's value; every other member has its own.
     /// </summary>
     public enum PowerControlsAgent
     {
@@ -23,11 +24,11 @@ namespace Valnenix.CLM.SharedTypes.PowerControlsAgents
         CommVault = 14,
         ContentAnalysis = 15,
         Crypto = 16,
-        CsiExchange = 17,
+        CsiExchange = UmbrellaExchange,
         // The ID that the agent key held by LicenseReader (AGENT73-45AAHH) decodes to.
         CsiLicenseServer = 21,
-        CsiSharePoint = 18,
-        CsiSql = 19,
+        CsiSharePoint = UmbrellaSharePoint,
+        CsiSql = UmbrellaSQL,
         Cyber = 20,
         CyberQpe = 22,
         ESE = 23,
@@ -72,12 +73,12 @@ namespace Valnenix.CLM.SharedTypes.PowerControlsAgents
         PCSP = 62,
         PCSQL = 63,
         PDF = 64,
-        Pcex = 65,
-        PcexUmbrella = 66,
-        Pcsp = 67,
-        PcspUmbrella = 68,
-        Pcsql = 69,
-        PcsqlUmbrella = 70,
+        Pcex = UmbrellaExchange,
+        PcexUmbrella = UmbrellaExchange,
+        Pcsp = UmbrellaSharePoint,
+        PcspUmbrella = UmbrellaSharePoint,
+        Pcsql = UmbrellaSQL,
+        PcsqlUmbrella = UmbrellaSQL,
         PhaseShifter = 71,
         Phs = 72,
         PstSource = 73,
