@@ -7,11 +7,11 @@
 // "SHOT <name>" and waits 2 s, so a script can take a screenshot.
 using System;
 using System.Collections.ObjectModel;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using LannoNex.Controls.Licensing;
-using System.Diagnostics;
 using LannoNex.CLM.Core;
 using Valnenix.BrandConfig;
 using Valnenix.CLM.CLS;

@@ -25,10 +25,10 @@ namespace LannoNex.Tests.LicensingJobs
     {
         Exception failure;
 
-        static NoLicenseReader FreeMode(string nameAndVersion)
+        static NoLicenseReader FreeMode(string nameAndVersion, IOemValidAgentChecker checker = null)
         {
             var client = new ClientIdentifier((ApplicationSuiteId)0, (ApplicationId)0, 0, "App", "2.1", nameAndVersion);
-            return new NoLicenseReader(new AgentNameProvider(null), null, client);
+            return new NoLicenseReader(new AgentNameProvider(null), checker, client);
         }
 
         [Fact]
@@ -66,8 +66,7 @@ namespace LannoNex.Tests.LicensingJobs
             var information = new OEMCheckInformation(null, AppDomain.CurrentDomain.BaseDirectory,
                 LicenseDataProviderFactory.GetDataProvider(DataProviderTypes.NoLicense, null, null, null));
             information.ResetOEMLicenseChecker();
-            var client = new ClientIdentifier((ApplicationSuiteId)0, (ApplicationId)0, 0, "App", "2.1", "App 2.1");
-            var reader = new NoLicenseReader(new AgentNameProvider(encryption), information.GetOEMLicensee(encryption), client);
+            var reader = FreeMode("App 2.1", information.GetOEMLicensee(encryption));
 
             Assert.Equal(new[] { BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_INACTIVE_PREFIX + BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_UMBRELLA_SQL },
                 reader.GetPcSqlAgentNamesAndStatus());
