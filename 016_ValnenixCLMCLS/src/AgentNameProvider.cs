@@ -82,6 +82,74 @@ namespace Valnenix.CLM.CLS
                     return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_STORSIMPLE;
                 case PowerControlsAgent.ArchiveMailboxes:
                     return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_ARCHIVE_MAILBOXES;
+                case PowerControlsAgent.Ambient:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_AMBIENT;
+                case PowerControlsAgent.Cyber:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_CYBER;
+                case PowerControlsAgent.CyberQpe:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_CYBER_QPE;
+                case PowerControlsAgent.Crypto:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_CRYPTO;
+                case PowerControlsAgent.Electro:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_ELECTRO;
+                case PowerControlsAgent.GenericSignal:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_GENERIC_SIGNAL;
+                case PowerControlsAgent.Hep:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_HEP;
+                case PowerControlsAgent.Ind:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_IND;
+                case PowerControlsAgent.IndQpe:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_IND_QPE;
+                case PowerControlsAgent.Maint:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_MAINT;
+                case PowerControlsAgent.OtherInterferer:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_OTHER_INTERFERER;
+                case PowerControlsAgent.Phs:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_PHS;
+                case PowerControlsAgent.Satcom:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_SATCOM;
+                case PowerControlsAgent.SatcomQpe:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_SATCOM_QPE;
+                case PowerControlsAgent.Sea:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_SEA;
+                case PowerControlsAgent.GenSignalShared:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_GEN_SIGNAL_SHARED;
+                case PowerControlsAgent.HepShared:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_HEP_SHARED;
+                case PowerControlsAgent.PhaseShifter:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_PHASE_SHIFTER;
+                case PowerControlsAgent.SeaShared:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_SEA_SHARED;
+                case PowerControlsAgent.CSEX:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_CSEX;
+                case PowerControlsAgent.ESE:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_ESE;
+                case PowerControlsAgent.CsiLicenseServer:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_CSI_LICENSE_SERVER;
+                case PowerControlsAgent.ClsServer:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_CLS_SERVER;
+                case PowerControlsAgent.AutoForwarder:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_AUTO_FORWARDER;
+                case PowerControlsAgent.IEEExchMerge:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_IEE_EXCH_MERGE;
+                case PowerControlsAgent.IEEEOutlook:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_IEEE_OUTLOOK;
+                case PowerControlsAgent.IEE:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_IEE;
+                case PowerControlsAgent.IEEMerge:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_IEE_MERGE;
+                case PowerControlsAgent.IEEConvert:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_IEE_CONVERT;
+                case PowerControlsAgent.IEEMaster:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_IEE_MASTER;
+                case PowerControlsAgent.PCSQL:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_PCSQL;
+                case PowerControlsAgent.API:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_API;
+                case PowerControlsAgent.IFS:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_IFS;
+                case PowerControlsAgent.PDF:
+                    return BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_PDF;
             }
             // Any agent without a case, including Unknown, throws rather than returning an empty
             // name, so a new agent value needs a case added here.

@@ -7,7 +7,6 @@
 // "SHOT <name>" and waits 2 s, so a script can take a screenshot.
 using System;
 using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -147,9 +146,9 @@ namespace LicensingExample
         /// <summary>Prints the reader's agents with their status and the OEM checker's answers for the reader's licence.</summary>
         private static void ReaderJobs(string name, ILicenseReader reader, IOEMCheckInformation information, IOEMLicenseChecker checker)
         {
-            Job(name + ", Exchange agents", () => Agents(() => reader.GetPcexAgentNamesAndStatus()));
-            Job(name + ", SharePoint agents", () => Agents(reader.GetPcspAgentNamesAndStatus));
-            Job(name + ", SQL agents", () => Agents(reader.GetPcSqlAgentNamesAndStatus));
+            Job(name + ", Exchange agents", () => string.Join(", ", reader.GetPcexAgentNamesAndStatus()));
+            Job(name + ", SharePoint agents", () => string.Join(", ", reader.GetPcspAgentNamesAndStatus()));
+            Job(name + ", SQL agents", () => string.Join(", ", reader.GetPcSqlAgentNamesAndStatus()));
             Job(name + ", OEM checker", () =>
             {
                 string runMessage, pathMessage;
@@ -157,21 +156,6 @@ namespace LicensingExample
                 bool path = checker.IsAValidOEMPath(information, "example source", false, out pathMessage);
                 return "okay to run " + run + " '" + runMessage + "', valid path " + path + " '" + pathMessage + "'";
             });
-        }
-
-        /// <summary>The names with their status; an agent that has no name stops the list, and the line says where.</summary>
-        private static string Agents(Func<ReadOnlyCollection<string>> call)
-        {
-            try
-            {
-                return string.Join(", ", call());
-            }
-            catch (IndexOutOfRangeException e)
-            {
-                failed = true;
-                var asker = new StackTrace(e).GetFrames().Select(f => f.GetMethod()).First(m => m.DeclaringType != typeof(AgentNameProvider));
-                return "stops: " + e.Message + ", asked by " + asker.DeclaringType.Name + "." + asker.Name;
-            }
         }
 
         private static string Provider(DataProviderTypes type, string licence, EncryptionDictionary encryption, EnforcementDictionary flags)

@@ -59,7 +59,7 @@ namespace LannoNex.Tests.LicensingJobs
         }
 
         [Fact]
-        public void FreeModeWithTheBrandsOemCheckerListsTheSqlUmbrellaAgentWithItsStatus()
+        public void FreeModeWithTheBrandsOemCheckerListsEachUmbrellaFirstThenItsSubAgentsSortedWithTheirStatus()
         {
             // As the example joins them: the brand's checker, taken with a map that carries its compatibility string.
             var encryption = new EncryptionDictionary { { "Product", "key " + BrandResourceWrapper.BrandSpecific.Texts.IDS_BRAND_COMPAT_STRINGV } };
@@ -67,9 +67,12 @@ namespace LannoNex.Tests.LicensingJobs
                 LicenseDataProviderFactory.GetDataProvider(DataProviderTypes.NoLicense, null, null, null));
             information.ResetOEMLicenseChecker();
             var reader = FreeMode("App 2.1", information.GetOEMLicensee(encryption));
+            Func<string[], string[]> inactive = names => names.Select(n => BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_INACTIVE_PREFIX + n).ToArray();
 
-            Assert.Equal(new[] { BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_INACTIVE_PREFIX + BrandResourceWrapper.BrandSpecific.Agents.STR_AGENT_NAME_UMBRELLA_SQL },
-                reader.GetPcSqlAgentNamesAndStatus());
+            Assert.Equal(inactive(new[] { "Exchange", "Ambient", "Crypto", "Cyber", "Cyber Qpe", "Electro", "Generic Signal", "Hep", "Ind", "Ind Qpe",
+                "Maint", "Other Interferer", "Phs", "Satcom", "Satcom Qpe", "Sea" }), reader.GetPcexAgentNamesAndStatus());
+            Assert.Equal(inactive(new[] { "SharePoint", "Gen Signal Shared", "Hep Shared", "Phase Shifter", "Sea Shared" }), reader.GetPcspAgentNamesAndStatus());
+            Assert.Equal(inactive(new[] { "SQL Server" }), reader.GetPcSqlAgentNamesAndStatus());
         }
 
         [Fact]
