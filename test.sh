@@ -1,5 +1,6 @@
 #!/usr/bin/env bash
 # Builds the solution and runs the tests under Mono and Xvfb; extra arguments go to the xunit runner.
+# -noappdomain: under Mono, unloading the tests' AppDomain at the end could deadlock the runner.
 set -uo pipefail
 cd "$(dirname "$0")"
 dotnet build LannoNex.sln -nologo -v q || exit 1
@@ -8,7 +9,7 @@ tmp=$(mktemp -d)
 mkdir -p "$tmp/registry" "$tmp/home"
 export MONO_IOMAP=all MONO_REGISTRY_PATH="$tmp/registry"
 HOME="$tmp/home" xvfb-run -a -s "-screen 0 1280x1024x24" mono --debug "$runner" tests/bin/Debug/net48/LannoNex.Tests.dll \
-    -nologo -parallel none -xml "$tmp/results.xml" "$@"
+    -nologo -parallel none -noappdomain -xml "$tmp/results.xml" "$@"
 rc=$?
 if [ ! -s "$tmp/results.xml" ]; then echo "no test results were written"; exit 1; fi
 python3 - "$tmp/results.xml" <<'PY' || rc=1

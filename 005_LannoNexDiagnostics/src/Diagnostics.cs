@@ -304,12 +304,16 @@ namespace LannoNex.Diagnostics
 				}
 
 				// The wake event is reset only while not closing; after Close it stays set, so the
-				// loop keeps draining without blocking.
-				if(queueMsg.Count == 0)
+				// loop keeps draining without blocking. The check and the reset hold the lock that
+				// Close and the writers set the event under, so a wake given between them is kept.
+				lock(queueMsg.SyncRoot)
 				{
-					if(eventCloseThread.WaitOne(0,false) == false)
+					if(queueMsg.Count == 0)
 					{
-						dataWaiting.Reset();
+						if(eventCloseThread.WaitOne(0,false) == false)
+						{
+							dataWaiting.Reset();
+						}
 					}
 				}
 			}//while(true)

@@ -35,7 +35,7 @@ namespace LannoNex.Tests.Diagnostics
             string configFile = Path.GetTempFileName();
             File.WriteAllText(configFile, string.Format(Config, folder));
             AppDomainSetup setup = new AppDomainSetup();
-            setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
+            setup.ApplicationBase = Path.GetDirectoryName(GetType().Assembly.Location);
             setup.ConfigurationFile = configFile;
             AppDomain domain = AppDomain.CreateDomain("logger", null, setup);
             try { domain.DoCallBack(TraceSomeLines); }

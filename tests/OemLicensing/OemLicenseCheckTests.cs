@@ -79,7 +79,7 @@ namespace LannoNex.Tests.OemLicensing
             // The backup product's install folder, as its registry value names it, holding the ko.dll stand-in.
             string productDirectory = Path.Combine(Path.GetTempPath(), "oem-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(productDirectory, "tools"));
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ko.dll"), Path.Combine(productDirectory, "tools", "ko.dll"));
+            File.Copy(Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), "ko.dll"), Path.Combine(productDirectory, "tools", "ko.dll"));
             using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Syncsort\BackupExpress\" + Dns.GetHostName() + @"\0"))
             {
                 key.SetValue("SSPRODIR", productDirectory);
