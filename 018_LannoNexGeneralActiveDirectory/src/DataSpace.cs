@@ -552,14 +552,11 @@ namespace LannoNex.General.ActiveDirectory
 
                                         UpdateMailboxItemList(archiveName, "msExchArchiveGUID", directoryEntry, updateProgressOrNULL, ref matchedMaiboxItems, out shouldContinue);
 
-                                        // Cancelling during the archive step returns an empty
-                                        // list, unlike cancelling during the primary step, which
-                                        // returns the partial list.
+                                        // Cancelling during the archive step returns the
+                                        // partial list, as cancelling during the primary step does.
                                         if (false == shouldContinue)
                                         {
-                                            List<MailboxItem> emptyMatchedMaiboxItems = new List<MailboxItem>();
-
-                                            return emptyMatchedMaiboxItems;
+                                            return matchedMaiboxItems;
                                         }
                                     }
                                 }
@@ -674,11 +671,11 @@ namespace LannoNex.General.ActiveDirectory
                 }
                 catch
                 {
+                    // A failed search is not cached, so the next call queries again.
+                    return cachedABPList;
                 }
             }
 
-            // A failed search is still cached, possibly as an empty list, so later calls return
-            // that same result without querying again.
             ADCache.PutCachedObject("GetListOfAddressBookPolicies.addressBookPolicies", cachedABPList);
 
             return cachedABPList;
@@ -779,12 +776,13 @@ namespace LannoNex.General.ActiveDirectory
 
             // Policies live in the configuration partition, so this searches from the rootDSE
             // configuration context rather than through the global catalog used elsewhere.
-            DirectoryEntry entry = new DirectoryEntry("LDAP://rootDSE");
+            string configurationDN;
+            using (DirectoryEntry entry = new DirectoryEntry("LDAP://rootDSE"))
+            {
+                configurationDN = entry.Properties["configurationNamingContext"].Value.ToString();
+            }
 
-            string configurationDN = entry.Properties["configurationNamingContext"].Value.ToString();
-
-            DirectoryEntry configEntry = new DirectoryEntry("LDAP://" + configurationDN);
-
+            using (DirectoryEntry configEntry = new DirectoryEntry("LDAP://" + configurationDN))
             using (DirectorySearcher dsearch = new DirectorySearcher(configEntry))
             {
                 dsearch.Filter = "(objectClass=msExchAddressBookMailboxPolicy)";
@@ -815,11 +813,13 @@ namespace LannoNex.General.ActiveDirectory
                 }
                 catch
                 {
+                    // A failed read is not cached, so the next call reads the policies again.
+                    return cachedABPInfoList;
                 }
             }
 
-            // Also cached even when empty or partial after an exception, so policies are read once
-            // for the lifetime of the cache entry.
+            // Cached only after a complete read, so policies are read once for the lifetime of the
+            // cache entry.
             ADCache.PutCachedObject("GetAddressBookPolicyInfoList", cachedABPInfoList);
 
             return cachedABPInfoList;
@@ -947,8 +947,10 @@ namespace LannoNex.General.ActiveDirectory
             // knock off the leading "CN="
             string remainderPart = distinguishedName.Substring(3);
 
-            // find the next ","
-            int commaPos = remainderPart.IndexOf(",CN");
+            // find the next "," that is not escaped as "\,"
+            int commaPos = remainderPart.IndexOf(',');
+            while (commaPos > 0 && remainderPart[commaPos - 1] == '\\')
+                commaPos = remainderPart.IndexOf(',', commaPos + 1);
 
             return remainderPart.Substring(0, commaPos);
         }

@@ -187,10 +187,18 @@ namespace LannoNex.IO
             {
                 // WriteAccess creates and deletes a file here, so asking for write access has a
                 // side effect on the folder.
-                if (!WriteAccess(path))
+                try
+                {
+                    if (!WriteAccess(path))
+                    {
+                        Logger.MethodEnd(TRACE_ENTER_STRING);
+                        return ValidPathResult.UnauthorizedAccess;
+                    }
+                }
+                catch (PathTooLongException)
                 {
                     Logger.MethodEnd(TRACE_ENTER_STRING);
-                    return ValidPathResult.UnauthorizedAccess;
+                    return ValidPathResult.InvalidPathFormat;
                 }
             }
 
@@ -246,7 +254,8 @@ namespace LannoNex.IO
             try
             {
                 // Any exception, including a listing that is refused, makes the method return
-                // false through the bare catch.
+                // false through the bare catch, except an IOException from opening a file (such
+                // as one held open without sharing), which skips to the next file.
                 string[] files = Directory.GetFiles(path);
                 // An empty folder counts as readable once it can be listed.
                 if (0 == files.Length)
@@ -267,13 +276,19 @@ namespace LannoNex.IO
                     {
                         // FileShare.ReadWrite lets the probe open a file that another process has
                         // open for writing.
-                        using(FileStream fs = new FileStream(f, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                        try
                         {
-                            fs.Close();
+                            using(FileStream fs = new FileStream(f, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                            {
+                                fs.Close();
 
-                            // should be able to open one writeable file
-                            // to get read access to the directory
-                            break;
+                                // should be able to open one writeable file
+                                // to get read access to the directory
+                                break;
+                            }
+                        }
+                        catch (IOException)
+                        {
                         }
                     }
                 }
@@ -305,7 +320,8 @@ namespace LannoNex.IO
             if (path.Length > MAX_PATH)
             {
                 Logger.MethodEnd(TRACE_ENTER_STRING);
-                // This throws instead of returning false because it sits outside the try block.
+                // This throws instead of returning false because it sits outside the try block;
+                // IsValidPath reports it as InvalidPathFormat.
                 throw new PathTooLongException(string.Format("The path '{0}' is too long.  It must be less than 248 characers.", path));
             }
 

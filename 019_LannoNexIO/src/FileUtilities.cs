@@ -111,10 +111,14 @@ namespace LannoNex.IO
             }
 
             // Trims the base name so the full path is at most 259 characters; for example a
-            // 265-character path loses 6 characters from the name and keeps its extension.
+            // 265-character path loses 6 characters from the name and keeps its extension. A
+            // base name shorter than the excess gives an empty string.
             int filenameLength = completeFileName.Length - 259;
             if (filenameLength > 0)
             {
+                if (filenameLength > filenameTrimmed.Length)
+                    return string.Empty;
+
                 // remove number of characters so that the complete_file_name's length is within MAX_PATH
                 filenameTrimmed = filenameTrimmed.Remove(filenameTrimmed.Length - filenameLength);
 
@@ -153,9 +157,10 @@ namespace LannoNex.IO
                         int length = renamedCurrentFile.Length;
                         index++;
                         renamedCurrentFile = String.Format("{0}({1}){2}", filenameTrimmed, index, extension);
-                        // When the index gains a digit, for example 9 to 10, one character is cut
-                        // from the name so the total length stays the same.
-                        if (renamedCurrentFile.Length > length)
+                        // When the index gains a digit, for example 9 to 10, and the path would pass
+                        // 259 characters, one character is cut from the name so the total length stays
+                        // the same.
+                        if (renamedCurrentFile.Length > length && Path.Combine(directory, renamedCurrentFile).Length > 259)
                         {
                             // the length of the string increases from e.g. 9 to 10, thus remove extra character
                             filenameTrimmed = filenameTrimmed.Remove(filenameTrimmed.Length - 1);
@@ -240,10 +245,14 @@ namespace LannoNex.IO
 
             string basenameTrimmed = baseName;
 
-            // Only the base name is trimmed, so the given extension is always kept whole.
+            // Only the base name is trimmed, so the given extension is always kept whole. A base
+            // name shorter than the excess gives an empty string.
             int filenameLength = completeFileName.Length - 259;
             if (filenameLength > 0)
             {
+                if (filenameLength > basenameTrimmed.Length)
+                    return string.Empty;
+
                 // remove number of characters so that the complete_file_name's length is within MAX_PATH
                 basenameTrimmed = basenameTrimmed.Remove(basenameTrimmed.Length - filenameLength);
 
@@ -283,8 +292,8 @@ namespace LannoNex.IO
                         index++;
                         renamedCurrentFile = String.Format("{0}({1}){2}", basenameTrimmed, index, extension);
                         // A digit rollover such as 99 to 100 costs one more character from the
-                        // base name.
-                        if (renamedCurrentFile.Length > length)
+                        // base name when the path would pass 259 characters.
+                        if (renamedCurrentFile.Length > length && Path.Combine(directory, renamedCurrentFile).Length > 259)
                         {
                             // the length of the string increases from e.g. 9 to 10, thus remove extra character
                             basenameTrimmed = basenameTrimmed.Remove(basenameTrimmed.Length - 1);

@@ -31,8 +31,7 @@ namespace LannoNex.PCAS.ServerInterface
         }
 
         /// <summary>
-        /// Reads values named "Server 1" and upward, and stops at the first gap. The writer below
-        /// starts at "Server 0", which this loop never reads.
+        /// Reads values named "Server 1" and upward, and stops at the first gap.
         /// </summary>
         public static List<ServerInfo> Client_GetServerListFromRegistry()
         {
@@ -51,6 +50,7 @@ namespace LannoNex.PCAS.ServerInterface
 
                     serverList.Add(new ServerInfo(valueString, ServerInfo.LocationSourceFromString(sourceString)));
                 }
+                rk.Close();
             }
 
             return serverList;
@@ -74,6 +74,7 @@ namespace LannoNex.PCAS.ServerInterface
             if (rk == null)
                 rk = Registry.LocalMachine.CreateSubKey(RegistryPathBase);
             rk.SetValue(REG_LOCALSERVER, serverInfo.ToString());
+            rk.Close();
         }
 
         /// <summary>
@@ -86,6 +87,7 @@ namespace LannoNex.PCAS.ServerInterface
             if (rk != null)
             {
                 string serverInfoString = rk.GetValue(REG_LOCALSERVER) as string;
+                rk.Close();
                 if (serverInfoString != null)
                 {
                     try
@@ -125,6 +127,7 @@ namespace LannoNex.PCAS.ServerInterface
                 rk = Registry.CurrentUser.CreateSubKey(RegistryPathBase + @"\Servers");
             string serverString = StringOperations.BracketString(ServerInfo.StringFromLocationSource(serverInfo.LocationSource)) + ";" + StringOperations.BracketString(serverInfo.ToString());
             rk.SetValue(IndexedRegistryServerName(index), serverString, RegistryValueKind.String);
+            rk.Close();
         }
 
         /// <summary>
@@ -137,7 +140,7 @@ namespace LannoNex.PCAS.ServerInterface
             if (rk == null)
                 rk = Registry.CurrentUser.CreateSubKey(RegistryPathBase + @"\Servers");
 
-            uint index = 0;
+            uint index = 1;
             for (; index < 0xFFFF; index++)
             {
                 string registryValue = (string)rk.GetValue(IndexedRegistryServerName(index));
@@ -151,8 +154,12 @@ namespace LannoNex.PCAS.ServerInterface
                 // Only the address and port are compared, so the same server from a different
                 // source counts as a duplicate.
                 if (serverInfoString == serverInfo.ToString())
+                {
+                    rk.Close();
                     return index;
+                }
             }
+            rk.Close();
 
             if (index < 0xFFFF)
                 Client_PutServerAddressInRegistry(serverInfo, index);

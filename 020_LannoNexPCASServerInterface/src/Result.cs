@@ -105,7 +105,7 @@ namespace LannoNex.PCAS.ServerInterface
 
         public override string ToString()
         {
-            // A null message counts as empty here, but not in IsSuccessful.
+            // A null message counts as empty here, as in IsSuccessful.
             if (0 == myErrorCode && String.IsNullOrEmpty(myErrorMessage))
                 return "OK";
             else
@@ -142,7 +142,7 @@ namespace LannoNex.PCAS.ServerInterface
         /// </summary>
         public bool IsSuccessful
         {
-            get { return (myErrorCode == 0) && (myErrorMessage == ""); }
+            get { return (myErrorCode == 0) && String.IsNullOrEmpty(myErrorMessage); }
         }
 
         /// <summary>

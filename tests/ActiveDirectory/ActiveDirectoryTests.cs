@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using LannoNex.General.ActiveDirectory;
 using Xunit;
 
@@ -23,6 +24,15 @@ namespace LannoNex.Tests.ActiveDirectory
         public void DomainBecomesDCPath(string domain, string expected)
         {
             Assert.Equal(expected, ADCoreProvider.DomainToDCPath(domain));
+        }
+
+        [Fact]
+        public void ObjectNameIsTakenFromADistinguishedNameUnderAnOU()
+        {
+            MethodInfo getName = typeof(ADCoreProvider).GetMethod("GetNameOfADObject", BindingFlags.NonPublic | BindingFlags.Static);
+
+            Assert.Equal("Jo", getName.Invoke(null, new object[] { "CN=Jo,OU=Users,DC=corp,DC=example" }));
+            Assert.Equal(@"Baxter\, Jo", getName.Invoke(null, new object[] { @"CN=Baxter\, Jo,OU=Users,DC=corp,DC=example" }));
         }
 
         [Theory]

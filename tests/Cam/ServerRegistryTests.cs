@@ -41,5 +41,17 @@ namespace LannoNex.Tests.Cam
             Assert.Equal("localhost:18088", local.AddressAndPort());
             Assert.Equal(ServerInfo.ServerLocationSource.Registry, local.LocationSource);
         }
+
+        [Fact]
+        public void ServerAddedToTheListIsReadBack()
+        {
+            ALVIRIORegistryManager.Client_ClearServerListFromRegistry();
+
+            ALVIRIORegistryManager.Client_PutServerAddressInRegistry(new ServerInfo("admin.example", 18087, ServerInfo.ServerLocationSource.ManuallyEntered));
+
+            Assert.Equal(new[] { "admin.example:18087" },
+                         ALVIRIORegistryManager.Client_GetServerListFromRegistry().ConvertAll(s => s.AddressAndPort()).ToArray());
+            ALVIRIORegistryManager.Client_ClearServerListFromRegistry();
+        }
     }
 }

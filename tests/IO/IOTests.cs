@@ -43,5 +43,16 @@ namespace LannoNex.Tests.IO
             Assert.Equal(ValidPathResult.InvalidPathFormat, DirectoryUtilities.IsValidPath(folder + "/a?b", FileAccess.Read));
             Assert.False(FileUtilities.HasReadAccess(Path.Combine(folder, "missing.txt")));
         }
+
+        [Fact]
+        public void FolderStaysReadableWhileItsFileIsHeldOpenWithoutSharing()
+        {
+            string file = Path.Combine(folder, "busy.txt");
+            File.WriteAllText(file, "x");
+            using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Assert.Equal(ValidPathResult.Success, DirectoryUtilities.IsValidPath(folder, FileAccess.Read));
+            }
+        }
     }
 }

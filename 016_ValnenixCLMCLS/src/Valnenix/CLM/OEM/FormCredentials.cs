@@ -51,18 +51,20 @@ namespace Valnenix.CLM.OEM
 
       try
       {
-        FormCredentials credentialsForm = new FormCredentials();
-        credentialsForm.Text = caption;
-        credentialsForm.tbxDomain.Text = domain;
-        credentialsForm.tbxUserName.Text = userName;
-        credentialsForm.tbxPassword.Text = password;
-
-        if ( credentialsForm.ShowDialog( parentWindow ) == DialogResult.OK )
+        using ( FormCredentials credentialsForm = new FormCredentials() )
         {
-          domain = credentialsForm.tbxDomain.Text;
-          userName = credentialsForm.tbxUserName.Text;
-          password = credentialsForm.tbxPassword.Text;
-          result = true;
+          credentialsForm.Text = caption;
+          credentialsForm.tbxDomain.Text = domain;
+          credentialsForm.tbxUserName.Text = userName;
+          credentialsForm.tbxPassword.Text = password;
+
+          if ( credentialsForm.ShowDialog( parentWindow ) == DialogResult.OK )
+          {
+            domain = credentialsForm.tbxDomain.Text;
+            userName = credentialsForm.tbxUserName.Text;
+            password = credentialsForm.tbxPassword.Text;
+            result = true;
+          }
         }
 
         return result;
