@@ -59,7 +59,10 @@ namespace LannoNex.Controls
             get
             {
                 List<ProgressInfo> progressInfo = new List<ProgressInfo>();
-                progressInfo.AddRange(this.progressInfo.Values);
+                lock (this.progressInfo)
+                {
+                    progressInfo.AddRange(this.progressInfo.Values);
+                }
 
                 return progressInfo.AsReadOnly();
             }
@@ -114,7 +117,11 @@ namespace LannoNex.Controls
                 initialPercentageComplete,
                 progressStageType);
 
-            progressInfo.Add(id, info);
+            // Workers and the UI thread reach the dictionary at the same time, so each access locks it.
+            lock (progressInfo)
+            {
+                progressInfo.Add(id, info);
+            }
 
             // post updates to the operation
             if (ProgressAdded != null && asyncOp != null)
@@ -146,10 +153,14 @@ namespace LannoNex.Controls
                     "Invalid initialPercentageComplete.  Must be between 0 and 100.");
             }
 
-            if (!progressInfo.ContainsKey(id))
-                throw new ArgumentException("id not found");
+            ProgressInfo info;
+            lock (progressInfo)
+            {
+                if (!progressInfo.ContainsKey(id))
+                    throw new ArgumentException("id not found");
 
-            ProgressInfo info = progressInfo[id];
+                info = progressInfo[id];
+            }
             info.Status = GetProgressLabel(status);
             info.PercentageComplete = percentageComplete;
             info.Detail = detail;
@@ -223,10 +234,10 @@ namespace LannoNex.Controls
 
         public void Cancel()
         {
-            // Opening the gate wakes a paused worker so it can see Canceled.
-            hold.Set();
-
+            // Opening the gate wakes a paused worker so it can see Canceled, so the flag is set first.
             canceled = true;
+
+            hold.Set();
         }
 
         /// <summary>

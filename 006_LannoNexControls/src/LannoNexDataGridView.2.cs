@@ -139,15 +139,15 @@ namespace LannoNex.Controls {
 		}
 
 		/// <summary>
-		/// Starts a background load and returns at once. ClearGrid(false) leaves resetEvent
-		/// unsignalled, so the next cancel or clear blocks until this load's completion callback
-		/// signals it.
+		/// Starts a background load and returns at once. With a provider, ClearGrid(false) leaves
+		/// resetEvent unsignalled, so the next cancel or clear blocks until this load's completion
+		/// callback signals it. A null provider starts no load, so the clear signals it itself.
 		/// </summary>
 		public void LoadItemsAsync(IListProvider listProvider, ICellFormatProvider formatProvider) {
 			const string methodName = "LannoNexDataGridView::LoadItemsAsync";
 			Logger.MethodStart(methodName);
 
-			ClearGrid(false);
+			ClearGrid(listProvider == null);
 
 			lock(asyncLock) {
 				this.listProvider = listProvider;
@@ -265,6 +265,7 @@ namespace LannoNex.Controls {
 						if (c.Width == null) {
 							g = this.CreateGraphics();
 							size = g.MeasureString(c.DisplayName, this.ColumnHeadersDefaultCellStyle.Font);
+							g.Dispose();
 							// Text columns are sized to the header caption plus the glyph room.
 							// For example, a caption measuring 52.7 px becomes 52 + 30 = 82.
 							c.Width = (int)size.Width + SORT_GLYPH_WIDTH;
@@ -521,7 +522,10 @@ namespace LannoNex.Controls {
 						if (!this.Rows[hti.RowIndex].Selected) {
 							this.ClearSelection();
 							this.Rows[hti.RowIndex].Selected = true;
-							this.CurrentCell = this.Rows[hti.RowIndex].Cells[hti.ColumnIndex];
+							// On the row header the column index is -1, and there is no cell to make current.
+							if (hti.ColumnIndex >= 0) {
+								this.CurrentCell = this.Rows[hti.RowIndex].Cells[hti.ColumnIndex];
+							}
 						}
 
 						DisplayContextMenu(new Point(e.X, e.Y));
@@ -548,7 +552,7 @@ namespace LannoNex.Controls {
 					ListProviderColumns cols = this.listProvider.GetCurrentColumns();
 					int index = cols.IndexOf(colName);
 					if (index >= 0 && cols[index].ColumnType == ListColumnType.Image && this.columnImageList != null) {
-						e.Graphics.FillRectangle(new SolidBrush(SystemColors.ButtonFace), e.CellBounds);
+						e.Graphics.FillRectangle(SystemBrushes.ButtonFace, e.CellBounds);
 						using (Pen shadow = new Pen(SystemColors.ButtonShadow)) {
 							e.Graphics.DrawLine(shadow, e.CellBounds.Left, e.CellBounds.Top, e.CellBounds.Right, e.CellBounds.Top);
 							e.Graphics.DrawLine(shadow, e.CellBounds.Left, e.CellBounds.Bottom - 1, e.CellBounds.Right, e.CellBounds.Bottom - 1);
@@ -872,6 +876,7 @@ namespace LannoNex.Controls {
 						if (dialog != null) {
 							dialog.HelpButtonClicked -= new CancelEventHandler(arrangeColumnsDialog_HelpButtonClicked);
 							dialog.HelpRequested -= new HelpEventHandler(arrangeColumnsDialog_HelpRequested);
+							dialog.Dispose();
 						}
 					}
 				}

@@ -175,12 +175,12 @@ namespace LannoNex.Controls
         protected override void OnDropDownClosed(EventArgs e)
         {
             base.OnDropDownClosed(e);
-            // initialAutoCompleteMode keeps its value after the first open, so closing the list
-            // restores SuggestAppend every time the list closes, even if the mode was changed in
-            // the meantime.
+            // SuggestAppend is restored only when OnDropDown turned it off for this opening, so a
+            // mode the caller set in the meantime stays.
             if (initialAutoCompleteMode == AutoCompleteMode.SuggestAppend)
             {
                 AutoCompleteMode = initialAutoCompleteMode;
+                initialAutoCompleteMode = AutoCompleteMode.None;
             }
         }
 

@@ -142,14 +142,15 @@ namespace LannoNex.Controls
 				// false is returned.
 				if (iIDList != IntPtr.Zero) {					
 					
-					// Get it in readable format.
-					SHGetPathFromIDList(iIDList, iMem);
+					// Get it in readable format. A folder with no file system path (Control Panel,
+					// Network) fails here; nothing is recorded and false is returned.
+					if (SHGetPathFromIDList(iIDList, iMem)) {
+						// And record it for future reference.
+						selectedPath = Marshal.PtrToStringAuto(iMem);
 
-					// And record it for future reference.
-					selectedPath = Marshal.PtrToStringAuto(iMem);
-
-					// We actually got something, set this to true.
-					bRet = true;
+						// We actually got something, set this to true.
+						bRet = true;
+					}
 				}
 			} finally {
 				// Free allocated memory

@@ -272,7 +272,7 @@ namespace LannoNex.Controls
                 {
                     SendMessage(this.Handle, WM_VSCROLL, (IntPtr)1, 0);
                 }
-                else if (p.Y < (this.Top + 15))
+                else if (p.Y < 15)
                 {
                     SendMessage(this.Handle, WM_VSCROLL, (IntPtr)0, 0);
                 }
@@ -397,6 +397,12 @@ namespace LannoNex.Controls
 
             // The selection is not restored here, so after a drop the target node stays selected.
             this.dragging = false;
+            // OnAfterSelect was held back while the drag moved the selection, so listeners are
+            // told of the node that is now selected.
+            if (this.SelectedNode != this.lastSelectedNode)
+            {
+                this.OnAfterSelect(new TreeViewEventArgs(this.SelectedNode, TreeViewAction.ByMouse));
+            }
             Logger.MethodEnd(methodName);
         }
 

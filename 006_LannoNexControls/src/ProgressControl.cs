@@ -30,6 +30,8 @@ namespace LannoNex.Controls
                 throw new ArgumentException("cnt must be between 1 and 3");
             }
 
+            // Back to one line's height, so the new count multiplies that and not an earlier growth.
+            this.lblStatus.Height /= this.statusLineCount;
             this.statusLineCount = cnt;
             this.ResizeStatusLabel();
         }

@@ -226,12 +226,13 @@ namespace LannoNex.Controls
         /// </summary>
         private void CancelOperation()
         {
+            CancelDialog shown = null;
             try
             {
                 // Hold up the thread while we verify that they want to cancel
                 this.opInfo.Hold();
 
-                this.cancelDialog = new CancelDialog();
+                this.cancelDialog = shown = new CancelDialog();
 
                 if (DialogResult.Yes == this.cancelDialog.ShowDialog(this))
                 {
@@ -257,6 +258,11 @@ namespace LannoNex.Controls
             finally
             {
                 this.Cursor = Cursors.Default;
+                if (shown != null)
+                {
+                    shown.Dispose();
+                    this.cancelDialog = null;
+                }
 
                 // Release the thread
                 this.opInfo.Release();
@@ -334,6 +340,11 @@ namespace LannoNex.Controls
 
         private void ProgressDialog_FormClosed(object sender, FormClosedEventArgs e)
         {
+            // Disconnect the operation, so showing the dialog again does not subscribe twice
+            this.opInfo.ProgressAdded -= opInfo_ProgressAdded;
+            this.opInfo.ProgressUpdated -= progressInfo_ProgressUpdated;
+            this.opInfo.Completed -= progressInfo_Completed;
+
             // Notify who ever is listening
             closed.Set();
         }
@@ -408,8 +419,6 @@ namespace LannoNex.Controls
             }
 
             this.Width = DEFAULT_DIALOG_WIDTH;
-
-            this.progressControls.Clear();
         }
 
         /// <summary>

@@ -83,6 +83,10 @@ namespace LannoNex.Controls
             // Set our title from the ProcessInfo
             this.Text = this.opInfo.Title;
 
+            // A dialog shown again starts a new run: working, with no progress item loaded yet
+            state = ProcessState.Working;
+            this.progInfo = null;
+
             // Load the initial progress information
             if ((this.opInfo.ProgressInfo != null) && (this.opInfo.ProgressInfo.Count > 0))
             {
@@ -166,12 +170,13 @@ namespace LannoNex.Controls
             const string methodName = "ProgressReportDialog.CancelOperation";
             Diagnostics.Logger.MethodStart(methodName);
 
+            CancelDialog shown = null;
             try
             {
                 // Block completion notification until we inform the user
                 this.opInfo.Hold();
 
-                cancelDialog = new CancelDialog();
+                cancelDialog = shown = new CancelDialog();
                 if (DialogResult.Yes == cancelDialog.ShowDialog(this))
                 {
                     this.Cursor = Cursors.WaitCursor;
@@ -197,6 +202,10 @@ namespace LannoNex.Controls
             finally
             {
                 this.Cursor = Cursors.Default;
+                if (shown != null)
+                {
+                    shown.Dispose();
+                }
 
                 // Release the completion thread
                 this.opInfo.Release();
@@ -613,8 +622,8 @@ namespace LannoNex.Controls
                 e.Graphics.DrawString(printPageHeader == null ? Properties.Resources.STR_PROGRESS_REPORT_PAGE_HEADER : printPageHeader, printFont, myBrush, rect, strFormat);
                 e.Graphics.DrawString(String.Format(Properties.Resources.STR_PROGRESS_REPORT_PAGE_FOOTER_FMT, pageNumber), printFont, myBrush, footingRect, strFormat);
 
-                // Only carry on placing information onto the page if we are still within page borders
-                while (y < bottom && (line = myStringReader.ReadLine()) != null)
+                // Only carry on placing lines while another one still fits above the bottom border
+                while (y + linesPerPage <= bottom && (line = myStringReader.ReadLine()) != null)
                 {
                     // MeasureString gives no height for an empty string, so a blank line is
                     // measured with sample text and still advances by one row. Passing the width

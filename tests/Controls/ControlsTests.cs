@@ -65,6 +65,37 @@ namespace LannoNex.Tests.Controls
         }
 
         [Fact]
+        public void ProgressDialog_UpdatesABarTheOperationHadBeforeItWasShown()
+        {
+            AsyncOperationInfo op = Operation();
+            int id = op.AddProgress("ready", 1, 0, true, ProgressStageType.Percentage);
+            ProgressDialog dialog = new ProgressDialog { ShowTipOfTheDay = false };
+            Exception[] error = Worker(op, p => p.ReportProgress(id, "done", 100, null, ReportProgressMethod.Sync));
+            using (Ui.Deadline()) dialog.ShowDialog(null, op);
+
+            Assert.Null(error[0]);
+            Assert.Equal("done", Ui.Find<TextBox>(Ui.Find<Control>(dialog, "pc0"), "lblStatus").Text);
+            dialog.Dispose();
+        }
+
+        [Fact]
+        public void Operation_ProgressAddedFromSeveralWorkersAtOnce_KeepsEveryItem()
+        {
+            AsyncOperationInfo op = Operation();
+            Exception[] error = new Exception[4];
+            Thread[] workers = Enumerable.Range(0, 4).Select(n => new Thread(() =>
+            {
+                try { for (int i = 0; i < 20000; i++) op.AddProgress("step", 1, 0, false, ProgressStageType.Percentage); }
+                catch (Exception e) { error[n] = e; }
+            }) { IsBackground = true }).ToArray();
+            foreach (Thread t in workers) t.Start();
+
+            Assert.All(workers, t => Assert.True(t.Join(20000)));
+            Assert.All(error, Assert.Null);
+            Assert.Equal(80000, op.ProgressInfo.Count);
+        }
+
+        [Fact]
         public void ProgressReportDialog_AppendsDetailLines_AndSaveWritesTheReportToTheChosenFile()
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
@@ -95,6 +126,36 @@ namespace LannoNex.Tests.Controls
             Directory.Delete(dir, true);
         }
 
+        [Fact]
+        public void ProgressReportDialog_ShownAgainForAnotherRun_CancelAsksAndCancelsThatRun()
+        {
+            ProgressReportDialog dialog = new ProgressReportDialog(null, "report.txt", "Save");
+            AsyncOperationInfo first = Operation();
+            Worker(first, p => p.AddProgress("first", 1, 0, true, ProgressStageType.Percentage));
+            using (Ui.Deadline(() => Ui.Find<Button>(dialog, "closeButton").Text == "Close" && Ui.Later(dialog, () => Ui.Find<Button>(dialog, "closeButton").PerformClick())))
+            {
+                dialog.ShowDialog(null, first);
+            }
+
+            AsyncOperationInfo second = Operation();
+            Exception[] error = Worker(second, p =>
+            {
+                p.AddProgress("second", 1, 0, true, ProgressStageType.Percentage);
+                for (int i = 0; i < 1000 && !p.Canceled; i++) { p.CheckHold(); Thread.Sleep(10); }
+            });
+            using (Ui.Deadline(
+                () => Ui.Open<ProgressReportDialog>() != null && Ui.Later(dialog, () => Ui.Find<Button>(dialog, "closeButton").PerformClick()),
+                () => Ui.Open<CancelDialog>() != null && Ui.Later(dialog, () => Ui.Find<Button>(Ui.Open<CancelDialog>(), "yesButton").PerformClick()),
+                () => Ui.Find<Button>(dialog, "closeButton").Text == "Close" && Ui.Later(dialog, () => Ui.Find<Button>(dialog, "closeButton").PerformClick())))
+            {
+                dialog.ShowDialog(null, second);
+            }
+
+            Assert.Null(error[0]);
+            Assert.True(second.Canceled);
+            dialog.Dispose();
+        }
+
         // ---- provider-backed grid ----
 
         [Fact]
@@ -117,6 +178,32 @@ namespace LannoNex.Tests.Controls
                 Assert.Equal(4, done.NumberOfItems);
                 Assert.Equal(4, grid.RowCount);
                 Assert.NotEqual(Thread.CurrentThread.ManagedThreadId, background.InitThread);
+            }
+        }
+
+        [Fact]
+        public void Grid_BackgroundLoadWithoutAProvider_LeavesTheNextClearFree()
+        {
+            DemoGrid grid = new DemoGrid();
+            grid.LoadItemsAsync(null, null);
+            Thread clear = new Thread(grid.ClearGrid) { IsBackground = true };
+            clear.Start();
+
+            Assert.True(clear.Join(5000));
+            grid.Dispose();
+        }
+
+        [Fact]
+        public void Grid_RightClickOnTheRowHeaderOfAnUnselectedRow_SelectsThatRow()
+        {
+            GestureGrid grid = new GestureGrid();
+            using (Ui.Host(grid))
+            {
+                grid.LoadItems(new Provider("pear", "apple", "fig"), new Format());
+                Rectangle row = grid.GetRowDisplayRectangle(1, true);
+                grid.RightClick(row.X + 5, row.Y + 5);
+
+                Assert.Equal(new[] { 1 }, grid.SelectedRows.Cast<DataGridViewRow>().Select(r => r.Index));
             }
         }
 
@@ -229,6 +316,25 @@ namespace LannoNex.Tests.Controls
             }
         }
 
+        [Fact]
+        public void Tree_NodeDroppedOnAnother_RaisesAfterSelectForTheNodeNowSelected()
+        {
+            DemoTree tree = new DemoTree();
+            Node source = new Node("source", 1), target = new Node("target", 1);
+            TreeNode selected = null;
+            tree.AfterSelect += (s, e) => selected = e.Node;
+            using (Ui.Host(tree))
+            {
+                tree.AddNode(source, null);
+                tree.AddNode(target, null);
+                tree.SelectedNode = source;
+                tree.Drop(source, target);
+
+                Assert.Same(target, tree.SelectedNode);
+                Assert.Same(target, selected);
+            }
+        }
+
         // ---- history combo box, banner and title bar ----
 
         [Fact]
@@ -310,6 +416,11 @@ namespace LannoNex.Tests.Controls
             public override void LoadChildren() { Loads++; AddNode(new Node(Text + ".1", 1)); AddNode(new Node(Text + ".2", 1)); }
             public override bool AllowDrag() { return true; }
             public override bool AllowDrop(object source) { return source != this; }
+        }
+
+        private class GestureGrid : DemoGrid
+        {
+            public void RightClick(int x, int y) { OnMouseClick(new MouseEventArgs(MouseButtons.Right, 1, x, y, 0)); }
         }
 
         private class Column : IListColumn
