@@ -474,6 +474,7 @@ namespace LannoNex.AdminServer.Common.Cam
                         result = true;
                         return result;
                     }
+                    camIfSuccessful.Dispose();
                     camIfSuccessful = null;
                 }
 
@@ -861,19 +862,21 @@ namespace LannoNex.AdminServer.Common.Cam
         /// </summary>
         private void PingTheServer()
         {
-            if (myClientServicesProvider != null)
+            // Read once: Disconnect may clear the field on another thread while this tick runs.
+            ClientServicesProvider provider = myClientServicesProvider;
+            if (provider != null)
             {
                 using (SystemTimerDisabler timerDisabler = new SystemTimerDisabler(myKeepAliveTimer, RENEWAL_RATE_NORMAL, RENEWAL_RATE_NORMAL))
                 {
-                    if (!myClientServicesProvider.CommandActivityFlag)
+                    if (!provider.CommandActivityFlag)
                     {
-                        if (!myClientServicesProvider.Renew())
+                        if (!provider.Renew())
                         {
                             timerDisabler.RestartInterval = RENEWAL_RATE_ERROR;
                         }
                     }
                 }
-                myClientServicesProvider.CommandActivityFlag = false;
+                provider.CommandActivityFlag = false;
             }
         }
 

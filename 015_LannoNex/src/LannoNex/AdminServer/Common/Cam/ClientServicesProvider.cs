@@ -53,8 +53,8 @@ namespace LannoNex.AdminServer.Common.Cam
         {
             CommandActivityFlag = false;
 
-            // Until Connect succeeds this holds address:port, so Connected is already true for any
-            // instance built from a non-empty address.
+            // Until Connect succeeds this holds address:port, which the retry prompts then show as
+            // the server name.
             myServerMachineName = serverInfo.AddressAndPort();
             myServerURL = "tcp://" + serverInfo.AddressAndPort() + "/" + Expander.ExpandTokenisedString(ResourceObjects.IDS_BRAND_STR_WELLKNOWN);
 
@@ -161,9 +161,10 @@ namespace LannoNex.AdminServer.Common.Cam
                     // Tell the remote service that we are disconnecting
                     //
                     Logger.Write("Attempting to disconnect from server.");
-                    // myRemoteServiceProvider is not cleared afterwards, so
-                    // ServerConnectionIsValid still reports true after a disconnect.
+                    // myRemoteServiceProvider is cleared afterwards, so ServerConnectionIsValid
+                    // and Connected report false after a disconnect.
                     myRemoteServiceProvider.Disconnect();
+                    myRemoteServiceProvider = null;
                     Logger.Write("Disconnected from server.");
                 }
                 catch (Exception exc)
@@ -223,6 +224,7 @@ namespace LannoNex.AdminServer.Common.Cam
                 catch (Exception exc)
                 {
                     Logger.Write(string.Format("Exception '{0}'", exc.Message));
+                    myErrorString = Expander.ExpandTokenisedString(TokenisedStrings.ERR_COMM_EXCEPTION);
                     return false;
                 }
                 result = true;
@@ -265,6 +267,7 @@ namespace LannoNex.AdminServer.Common.Cam
             }
             catch 
             {
+                myErrorString = Expander.ExpandTokenisedString(TokenisedStrings.ERR_COMM_EXCEPTION);
                 return false;
             }
             return true;
@@ -329,9 +332,9 @@ namespace LannoNex.AdminServer.Common.Cam
                     return false;
                 }
 
-                // Assumes OpenServiceSessions has succeeded. Before that, myServiceList is null
-                // and this comparison throws.
-                if (sessionNumber >= myServiceList.Count)
+                // Before OpenServiceSessions has succeeded, myServiceList is null and no session
+                // number is valid.
+                if ((myServiceList == null) || (sessionNumber >= myServiceList.Count))
                 {
                     myErrorHandler.ShowError(Expander.ExpandTokenisedString(TokenisedStrings.ERR_INVALID_SESSION_NUMBER),   // Error string
                         Expander.ExpandTokenisedString(TokenisedStrings.ERR_INVALID_SESSION_NUMBER),                        // Display string
@@ -484,14 +487,13 @@ namespace LannoNex.AdminServer.Common.Cam
         }
 
         /// <summary>
-        /// Based only on whether the machine name is non-empty. The constructor sets it, so this is
-        /// true before any call has succeeded.
+        /// True from a successful Connect until Disconnect, as ServerConnectionIsValid tests it.
         /// </summary>
         public bool Connected
         {
             get
             {
-                return !string.IsNullOrEmpty(myServerMachineName);
+                return myRemoteServiceProvider != null;
             }
         }
 

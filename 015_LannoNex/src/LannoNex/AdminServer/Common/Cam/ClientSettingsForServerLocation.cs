@@ -37,28 +37,31 @@ namespace LannoNex.AdminServer.Common.Cam
                                             ServerGuid.TheGuid +
                                             ")";
 
-                    SearchResultCollection searchResults = directorySearch.FindAll();
-
-                    if (searchResults == null)
+                    using (SearchResultCollection searchResults = directorySearch.FindAll())
                     {
-                        return true;
-                    }
-
-                    foreach (SearchResult searchResult in searchResults)
-                    {
-                        // Get server info from directory
-                        DirectoryEntry entry = searchResult.GetDirectoryEntry();
-                        PropertyCollection propertyCollection = entry.Properties;
-                        // Throws if the attribute is missing or is not a string, and the catch
-                        // below turns that into a failed search for the whole list.
-                        string serviceBindingInformation = (string)entry.Properties["serviceBindingInformation"].Value;
-
-                        // Get currently defined servers
-                        if (machineNames != "")
+                        if (searchResults == null)
                         {
-                            machineNames += itemSeparator;
+                            return true;
                         }
-                        machineNames += StringOperations.BracketString(new ServerInfo(serviceBindingInformation , ServerInfo.ServerLocationSource.ActiveDirectoryServices).ToString());
+
+                        foreach (SearchResult searchResult in searchResults)
+                        {
+                            // Get server info from directory
+                            using (DirectoryEntry entry = searchResult.GetDirectoryEntry())
+                            {
+                                PropertyCollection propertyCollection = entry.Properties;
+                                // Throws if the attribute is missing or is not a string, and the catch
+                                // below turns that into a failed search for the whole list.
+                                string serviceBindingInformation = (string)entry.Properties["serviceBindingInformation"].Value;
+
+                                // Get currently defined servers
+                                if (machineNames != "")
+                                {
+                                    machineNames += itemSeparator;
+                                }
+                                machineNames += StringOperations.BracketString(new ServerInfo(serviceBindingInformation , ServerInfo.ServerLocationSource.ActiveDirectoryServices).ToString());
+                            }
+                        }
                     }
                 }
             }
@@ -85,45 +88,48 @@ namespace LannoNex.AdminServer.Common.Cam
                                             ServerGuid.TheGuid +
                                             ")";
 
-                    SearchResultCollection searchResults = directorySearch.FindAll();
-
-                    // Exactly one entry found in the directory ?
-                    if ((searchResults != null) && (searchResults.Count == 1))
+                    using (SearchResultCollection searchResults = directorySearch.FindAll())
                     {
-                        SearchResult searchResult = searchResults[0];
-
-                        // Get server info from directory
-                        DirectoryEntry entry = searchResult.GetDirectoryEntry();
-                        string serviceBindingInformation = (string)entry.Properties["serviceBindingInformation"].Value;
-
-                        serverInfo = new ServerInfo(serviceBindingInformation, ServerInfo.ServerLocationSource.ActiveDirectoryServices);
-
-                        // Check persisted lists for presence of added server before accepting it
-
-                        List<ServerInfo> persistedServerList = GetServerListFromRegistry();
-                        // Copied into a local because an out parameter cannot be captured by the
-                        // anonymous delegate.
-                        ServerInfo tmpServerInfo = serverInfo;
-
-                        int index = persistedServerList.FindIndex(delegate(ServerInfo si)
+                        // Exactly one entry found in the directory ?
+                        if ((searchResults != null) && (searchResults.Count == 1))
                         {
-                            // Entries count as duplicates when their string forms match, whatever
-                            // their location source.
-                            return si.ToString() == tmpServerInfo.ToString();
-                        });
+                            SearchResult searchResult = searchResults[0];
+
+                            // Get server info from directory
+                            using (DirectoryEntry entry = searchResult.GetDirectoryEntry())
+                            {
+                                string serviceBindingInformation = (string)entry.Properties["serviceBindingInformation"].Value;
+
+                                serverInfo = new ServerInfo(serviceBindingInformation, ServerInfo.ServerLocationSource.ActiveDirectoryServices);
+
+                                // Check persisted lists for presence of added server before accepting it
+
+                                List<ServerInfo> persistedServerList = GetServerListFromRegistry();
+                                // Copied into a local because an out parameter cannot be captured by the
+                                // anonymous delegate.
+                                ServerInfo tmpServerInfo = serverInfo;
+
+                                int index = persistedServerList.FindIndex(delegate(ServerInfo si)
+                                {
+                                    // Entries count as duplicates when their string forms match, whatever
+                                    // their location source.
+                                    return si.ToString() == tmpServerInfo.ToString();
+                                });
 
 
-                        // Is this a new server that needs adding to the registry
-                        if (index == -1)
-                        {
-                            // Add the new server at the top of the registry more recent list
-                            persistedServerList.Insert(0, serverInfo);
+                                // Is this a new server that needs adding to the registry
+                                if (index == -1)
+                                {
+                                    // Add the new server at the top of the registry more recent list
+                                    persistedServerList.Insert(0, serverInfo);
 
-                            // Persist
-                            PutServerListToRegistry(persistedServerList);
+                                    // Persist
+                                    PutServerListToRegistry(persistedServerList);
+                                }
+
+                                return true;
+                            }
                         }
-
-                        return true;
                     }
                 }
             }
@@ -150,31 +156,33 @@ namespace LannoNex.AdminServer.Common.Cam
                                         ServerGuid.TheGuid +
                                         ")";
 
-                SearchResultCollection searchResults = directorySearch.FindAll();
-
-                if (searchResults == null)
+                using (SearchResultCollection searchResults = directorySearch.FindAll())
                 {
-                    return false;
-                }
-
-                foreach (SearchResult searchResult in searchResults)
-                {
-                    // Get server info from directory
-                    DirectoryEntry entry = searchResult.GetDirectoryEntry();
-                    PropertyCollection propertyCollection = entry.Properties;
-                    string serviceBindingInformation = (string)entry.Properties["serviceBindingInformation"].Value;
-
-                    try
+                    if (searchResults == null)
                     {
-                        serverAddress = new ServerInfo(serviceBindingInformation, PCAS.ServerInterface.ServerInfo.ServerLocationSource.ActiveDirectoryServices);
-
-                        failedAddresses.Add(new ConnectionFailureInfo(serverAddress));
-                    }
-                    catch
-                    {
-                        // One bad binding string abandons the whole search, even if earlier
-                        // entries were already added.
                         return false;
+                    }
+
+                    foreach (SearchResult searchResult in searchResults)
+                    {
+                        // Get server info from directory
+                        using (DirectoryEntry entry = searchResult.GetDirectoryEntry())
+                        {
+                            PropertyCollection propertyCollection = entry.Properties;
+                            string serviceBindingInformation = (string)entry.Properties["serviceBindingInformation"].Value;
+
+                            try
+                            {
+                                serverAddress = new ServerInfo(serviceBindingInformation, PCAS.ServerInterface.ServerInfo.ServerLocationSource.ActiveDirectoryServices);
+
+                                failedAddresses.Add(new ConnectionFailureInfo(serverAddress));
+                            }
+                            catch
+                            {
+                                // A bad binding string skips that entry; the others are still tried.
+                                continue;
+                            }
+                        }
                     }
                 }
             }
@@ -266,8 +274,8 @@ namespace LannoNex.AdminServer.Common.Cam
 
             else
             {
-                // Can be null when the registry holds no list. That null is passed to
-                // FindFirstUsableServer and, on failure, to AddRange, which throws on null.
+                // Empty when the registry holds no list: the registry manager then returns an
+                // empty list, so this is never null.
                 extraFailedAddresses = GetFailureListFromRegistry();
             }
 

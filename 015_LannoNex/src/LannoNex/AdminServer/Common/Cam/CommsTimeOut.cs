@@ -99,11 +99,16 @@ namespace LannoNex.AdminServer.Common.Cam
                 }
 
                 // Stops the connect thread whether or not it has finished. A result it had already
-                // stored is kept.
+                // stored is kept; a connection it made without storing one is dropped, as the
+                // timeout says.
                 myBlockingThread.Abort();
 
                 if (myResult == null)
                 {
+                    if (myClientServicesProvider.Connected)
+                    {
+                        myClientServicesProvider.Disconnect();
+                    }
                     myResult = new Result(Expander.ExpandTokenisedString(TokenisedStrings.ERR_COMM_TIMEOUT)); // Connection timeout
                     myClientServicesProvider.ErrorMessage = myResult.GetErrorDescription();
                 }

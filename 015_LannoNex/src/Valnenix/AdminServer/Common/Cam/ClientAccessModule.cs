@@ -515,6 +515,7 @@ namespace Valnenix.AdminServer.Common.Cam
                         return returnValue;
                     }
 
+                    camIfSuccessful.Dispose();
                     camIfSuccessful = null;
                 }
                 // Still failures
@@ -877,19 +878,21 @@ namespace Valnenix.AdminServer.Common.Cam
         //  Ping server and restart timer
         private void PingTheServer()
         {
-            if (myClientServicesProvider != null)
+            // Read once: Disconnect may clear the field on another thread while this tick runs.
+            var provider = myClientServicesProvider;
+            if (provider != null)
             {
                 // Restarts at the normal 2-minute interval, which drops to the 30-second error
                 // rate when a renewal fails.
                 using (var reStartTimer = new SystemTimerDisabler(myKeepAliveTimer, RENEWAL_RATE_NORMAL, RENEWAL_RATE_NORMAL))
                 {
                     // A tick that follows command activity skips the renewal.
-                    if (!myClientServicesProvider.CommandActivityFlag && !myClientServicesProvider.Renew())
+                    if (!provider.CommandActivityFlag && !provider.Renew())
                         reStartTimer.RestartInterval = RENEWAL_RATE_ERROR;
                 }
                 // Cleared on every tick, so a renewal is skipped for at most one interval after
                 // activity.
-                myClientServicesProvider.CommandActivityFlag = false;
+                provider.CommandActivityFlag = false;
             }
         }
 

@@ -34,8 +34,6 @@ namespace Valnenix.AdminServer.Common.Cam
         static private TcpChannel myTcpChannel;
         /// <summary>
         /// Holds the address and port until Connect succeeds, then the name the server reports.
-        /// Connected tests only this field, so it reads true as soon as the constructor has run,
-        /// before any Connect.
         /// </summary>
         private string myServerMachineName;
         //-----------------------------------
@@ -164,6 +162,7 @@ namespace Valnenix.AdminServer.Common.Cam
 
                     // Disconnect using the remote service object
                     myRemoteServiceProvider.Disconnect();
+                    myRemoteServiceProvider = null;
 
                     Logger.Write("Disconnected from server.");
                 }
@@ -231,6 +230,7 @@ namespace Valnenix.AdminServer.Common.Cam
                 {
                     Logger.Write("Exception '" + ex.Message + "'");
 
+                    myErrorString = Expander.ExpandTokenisedString(TokenisedStrings.ERR_COMM_EXCEPTION);
                     return false;
                 }
 
@@ -274,6 +274,7 @@ namespace Valnenix.AdminServer.Common.Cam
 
             catch (Exception)
             {
+                myErrorString = Expander.ExpandTokenisedString(TokenisedStrings.ERR_COMM_EXCEPTION);
                 return false;
             }
 
@@ -345,9 +346,9 @@ namespace Valnenix.AdminServer.Common.Cam
                 if (!ServerConnectionIsValid())
                     return false;
 
-                // sessionNumber is an index into myServiceList. This throws if OpenServiceSessions
-                // has never succeeded, because the list is then null.
-                if (sessionNumber >= myServiceList.Count)
+                // sessionNumber is an index into myServiceList. Until OpenServiceSessions has
+                // succeeded the list is null and no session number is valid.
+                if (myServiceList == null || sessionNumber >= myServiceList.Count)
                 {
                     DialogResult dlgResult;
 
@@ -529,7 +530,7 @@ namespace Valnenix.AdminServer.Common.Cam
         {
             get
             {
-                return !String.IsNullOrEmpty(myServerMachineName);
+                return myRemoteServiceProvider != null;
             }
         }
         #endregion

@@ -40,26 +40,28 @@ namespace Valnenix.AdminServer.Common.Cam
                         + ServerGuid.TheGuid
                         + ")";
 
-                    SearchResultCollection searchResults = directorySearcher.FindAll();
-
-                    if (searchResults == null)
-                        return true;
-
-                    foreach (SearchResult searchResult in searchResults)
+                    using (SearchResultCollection searchResults = directorySearcher.FindAll())
                     {
-                        DirectoryEntry entry = searchResult.GetDirectoryEntry();
+                        if (searchResults == null)
+                            return true;
 
-                        string machineName = (string)entry.Properties["serviceBindingInformation"].Value;
-
-                        // The separator goes only between entries, so three servers give
-                        // "[a]x[b]x[c]" with x as itemSeparator and the brackets added by
-                        // BracketString.
-                        if (machineNames != "")
+                        foreach (SearchResult searchResult in searchResults)
                         {
-                            machineNames += itemSeparator;
-                        }
+                            using (DirectoryEntry entry = searchResult.GetDirectoryEntry())
+                            {
+                                string machineName = (string)entry.Properties["serviceBindingInformation"].Value;
 
-                        machineNames += StringOperations.BracketString(new ServerInfo(machineName, ServerInfo.ServerLocationSource.AD).ToString());
+                                // The separator goes only between entries, so three servers give
+                                // "[a]x[b]x[c]" with x as itemSeparator and the brackets added by
+                                // BracketString.
+                                if (machineNames != "")
+                                {
+                                    machineNames += itemSeparator;
+                                }
+
+                                machineNames += StringOperations.BracketString(new ServerInfo(machineName, ServerInfo.ServerLocationSource.AD).ToString());
+                            }
+                        }
                     }
                 }
             }
@@ -86,37 +88,39 @@ namespace Valnenix.AdminServer.Common.Cam
                         + ServerGuid.TheGuid
                         + ")";
 
-                    SearchResultCollection searchResults = directorySearcher.FindAll();
-
-                    // Only a single unambiguous result is accepted. Zero or several matches return
-                    // false with serverInfo set to null.
-                    if ((searchResults != null) && (searchResults.Count == 1))
+                    using (SearchResultCollection searchResults = directorySearcher.FindAll())
                     {
-                        DirectoryEntry entry = searchResults[0].GetDirectoryEntry();
-
-                        string machineName = (string)entry.Properties["serviceBindingInformation"].Value;
-
-                        serverInfo = new ServerInfo(machineName, ServerInfo.ServerLocationSource.AD);
-                        
-                        // SPECIAL SPECIAL CASE ... If we find a service in ADS, then we write it to the top of the registry's candidate list
-                        List<ServerInfo> connectionFailureInfo = GetServerListFromRegistry();
-
-                        ServerInfo foundServer = serverInfo;
-                        // Entries are matched by their ToString form, so a server already in the
-                        // list keeps its current ranking.
-                        int matchIndex = connectionFailureInfo.FindIndex(delegate(ServerInfo si) { return si.ToString() == foundServer.ToString(); });
-                        
-                        if (matchIndex == -1) // we didn't find it ...
+                        // Only a single unambiguous result is accepted. Zero or several matches return
+                        // false with serverInfo set to null.
+                        if ((searchResults != null) && (searchResults.Count == 1))
                         {
-                            // A newly found server goes first, then the whole list is rewritten
-                            // with renumbered priorities.
-                            connectionFailureInfo.Insert(0, serverInfo);
+                            using (DirectoryEntry entry = searchResults[0].GetDirectoryEntry())
+                            {
+                                string machineName = (string)entry.Properties["serviceBindingInformation"].Value;
 
-                            PutServerListToRegistry(connectionFailureInfo);
+                                serverInfo = new ServerInfo(machineName, ServerInfo.ServerLocationSource.AD);
+                        
+                                // SPECIAL SPECIAL CASE ... If we find a service in ADS, then we write it to the top of the registry's candidate list
+                                List<ServerInfo> connectionFailureInfo = GetServerListFromRegistry();
+
+                                ServerInfo foundServer = serverInfo;
+                                // Entries are matched by their ToString form, so a server already in the
+                                // list keeps its current ranking.
+                                int matchIndex = connectionFailureInfo.FindIndex(delegate(ServerInfo si) { return si.ToString() == foundServer.ToString(); });
+                        
+                                if (matchIndex == -1) // we didn't find it ...
+                                {
+                                    // A newly found server goes first, then the whole list is rewritten
+                                    // with renumbered priorities.
+                                    connectionFailureInfo.Insert(0, serverInfo);
+
+                                    PutServerListToRegistry(connectionFailureInfo);
+                                }
+
+
+                                return true;
+                            }
                         }
-
-
-                        return true;
                     }
                 }
             }
@@ -140,38 +144,39 @@ namespace Valnenix.AdminServer.Common.Cam
             ClientAccessModule camIfSuccessful;
 
                 // put the machine names in a string ...
-                using (DirectorySearcher directorySearcher = new DirectorySearcher("GC://" + ADCoreProvider.ForestOrDomainName))
+                using (DirectorySearcher directorySearcher = new DirectorySearcher(new DirectoryEntry("GC://" + ADCoreProvider.ForestOrDomainName)))
                 {
                     directorySearcher.Filter = "(keywords="
                         + Expander.ExpandTokenisedString(ResourceObjects.IDS_BRAND_STR_AD_SCP_MOD)
                         + ServerGuid.TheGuid
                         + ")";
 
-                    SearchResultCollection searchResults = directorySearcher.FindAll();
-
-                    if (searchResults == null)
-                        return false;
-
-                    foreach (SearchResult searchResult in searchResults)
+                    using (SearchResultCollection searchResults = directorySearcher.FindAll())
                     {
-                        DirectoryEntry entry = searchResult.GetDirectoryEntry();
-
-                        try
-                        {
-                            string machineName = (string)entry.Properties["serviceBindingInformation"].Value;
-
-                            serverAddress = new ServerInfo(machineName, ServerInfo.ServerLocationSource.AD);
-
-                            // Every advertised server is added to the caller's list, and that list
-                            // is then tried in order, including any entries the caller already
-                            // had.
-                            failedAddresses.Add(new ConnectionFailureInfo(serverAddress));
-                        }
-                        catch
-                        {
-                            // A single unreadable entry abandons the whole search, even if earlier
-                            // entries were added.
+                        if (searchResults == null)
                             return false;
+
+                        foreach (SearchResult searchResult in searchResults)
+                        {
+                            using (DirectoryEntry entry = searchResult.GetDirectoryEntry())
+                            {
+                                try
+                                {
+                                    string machineName = (string)entry.Properties["serviceBindingInformation"].Value;
+
+                                    serverAddress = new ServerInfo(machineName, ServerInfo.ServerLocationSource.AD);
+
+                                    // Every advertised server is added to the caller's list, and that list
+                                    // is then tried in order, including any entries the caller already
+                                    // had.
+                                    failedAddresses.Add(new ConnectionFailureInfo(serverAddress));
+                                }
+                                catch
+                                {
+                                    // An unreadable entry is skipped; the others are still tried.
+                                    continue;
+                                }
+                            }
                         }
                     }
                 }
@@ -196,9 +201,8 @@ namespace Valnenix.AdminServer.Common.Cam
                 return failureList;
             }
 
-            // Null means the registry returned no list. GetServerListFromRegistry enumerates this
-            // result directly.
-            return null;
+            // No list in the registry gives an empty list, which the callers enumerate directly.
+            return new List<ConnectionFailureInfo>();
         }
 
         //------------------------------------------------------------------------------
@@ -259,7 +263,7 @@ namespace Valnenix.AdminServer.Common.Cam
             }
             else
             {
-                // This may be null when the registry holds no list.
+                // This is empty when the registry holds no list.
                 localFailureList = GetFailureListFromRegistry();
             }
 
