@@ -120,7 +120,7 @@ namespace LannoNex.PowerControls
                 webSitemapReq.AllowAutoRedirect = false;
                 webSitemapReq.PreAuthenticate = false;
 
-                HttpWebResponse myHttpWebResponse = (HttpWebResponse)webSitemapReq.GetResponse();
+                using (HttpWebResponse myHttpWebResponse = (HttpWebResponse)webSitemapReq.GetResponse())
                 if (myHttpWebResponse.StatusCode == HttpStatusCode.MovedPermanently ||
                     myHttpWebResponse.StatusCode == HttpStatusCode.Found)
                 {
@@ -152,6 +152,10 @@ namespace LannoNex.PowerControls
             catch (WebException webExcept)
             {
                 Logger.Write(string.Format("{0} - Exception was caught: {1}", methodName, webExcept.Message), TraceLevel.Error);
+            }
+            catch (UriFormatException uriExcept)
+            {
+                Logger.Write(string.Format("{0} - Exception was caught: {1}", methodName, uriExcept.Message), TraceLevel.Error);
             }
             finally
             {
@@ -200,7 +204,13 @@ namespace LannoNex.PowerControls
                         }
                     }
 
-                    // Allow self-signed certificates, i.e. ignore these errors.
+                    // Allow self-signed certificates, i.e. ignore these errors, but not a certificate
+                    // issued for another host name.
+                    if ((sslPolicyErrors & SslPolicyErrors.RemoteCertificateNameMismatch) != 0)
+                    {
+                        ourCertStatus = CertificateStatus.CertFail;
+                        return false;
+                    }
                     return true;
                 }
 

@@ -114,7 +114,7 @@ namespace LannoNex.PowerControls
             Logger.MethodStart(methodName);
             try
             {
-                if (IsAccountDataReturned())
+                if (IsAccountDataReturned() && responseXml.OutlookData.Account.Protocol != null)
                 {
                     return responseXml.OutlookData.Account.Protocol.Length;
                 }
@@ -276,7 +276,7 @@ namespace LannoNex.PowerControls
 
         private int FindProtocol(Autodiscover.ProtocolXml[] protocolXml, string protocolType, int startIndex)
         {
-            if ((startIndex < 0) || (startIndex > protocolXml.Length))
+            if ((protocolXml == null) || (startIndex < 0) || (startIndex > protocolXml.Length))
             {
                 return -1;
             }

@@ -30,8 +30,8 @@ namespace Config.ConfigTokens
 
             foreach (var property in matchingProperties)
             {
-                // ToString is called on the value, so a property holding null throws here.
-                var pair = new TokenNameValuePair(property.Name, property.GetValue(instanceOfClassWithTokens, null).ToString());
+                // A property holding null gives an empty value.
+                var pair = new TokenNameValuePair(property.Name, (property.GetValue(instanceOfClassWithTokens, null) ?? string.Empty).ToString());
                 tokenNameValuePairList.Add(pair);
             }
 

@@ -119,12 +119,15 @@ namespace LannoNex.Diagnostics
 				try
 				{
 					// The override directory wins; otherwise the sub path is placed under the
-					// common application data folder.
+					// common application data folder; with neither, the program's folder is used.
 					directory = ConfigurationManager.AppSettings["LogfileOverrideDirectory"];
 					if(directory == null)
 					{
 						string subPath = ConfigurationManager.AppSettings["LogfileSubPath"];
-						directory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),subPath);
+						if(subPath != null)
+						{
+							directory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),subPath);
+						}
 					}
 				}
 				catch(ConfigurationErrorsException)
@@ -187,14 +190,21 @@ namespace LannoNex.Diagnostics
 	
 		private void WriteToEventLog(System.Exception exception)
 		{
-			// The source is registered under the Application log on first use.
-			if(!EventLog.SourceExists(SOURCE))
+			// The source is registered under the Application log on first use. This runs inside
+			// catch blocks, also on the worker thread, so a failure here is dropped.
+			try
 			{
-				EventLog.CreateEventSource(SOURCE,LOG);
+				if(!EventLog.SourceExists(SOURCE))
+				{
+					EventLog.CreateEventSource(SOURCE,LOG);
+				}
+				
+				string msg = "An error occurred writing to the log.  Error: " + exception.Message;
+				EventLog.WriteEntry(SOURCE,msg,EventLogEntryType.Error);
 			}
-			
-			string msg = "An error occurred writing to the log.  Error: " + exception.Message;
-			EventLog.WriteEntry(SOURCE,msg,EventLogEntryType.Error);
+			catch(Exception)
+			{
+			}
 		}
 		
 		/// <summary>
@@ -256,15 +266,15 @@ namespace LannoNex.Diagnostics
 	
 	public class ValnenixLogTraceListener : System.Diagnostics.TraceListener
 	{
-		private static Logfile log = null;
-		private static Queue queueMsg = null;
+		private Logfile log = null;
+		private Queue queueMsg = null;
 		private static int startThreadDataValue = 0;
 		private static int dataExists = startThreadDataValue;
-		private static Thread thread = null;
-		private static ManualResetEvent eventCloseThread = null;
-		private static ManualResetEvent dataWaiting = new ManualResetEvent(false);
+		private Thread thread = null;
+		private ManualResetEvent eventCloseThread = null;
+		private ManualResetEvent dataWaiting = new ManualResetEvent(false);
 		
-		public static void QueueManager(object dwLock)
+		public void QueueManager(object dwLock)
 		{			
 			while(true)
 			{
@@ -322,13 +332,14 @@ namespace LannoNex.Diagnostics
 		private object dwLock = new Object();
 		public ValnenixLogTraceListener(string applicationName)
 		{
-			// These fields are static, so each new listener replaces the queue, file and close
-			// event shared by all instances.
+			// Each listener has its own queue, file, close event and worker. The worker is a
+			// background thread, so a program that never closes the listener can still exit.
 			queueMsg = new Queue();
 			log = new Logfile(applicationName);
  
 			eventCloseThread = new ManualResetEvent(false);
 			thread = new Thread(new ParameterizedThreadStart(QueueManager));
+			thread.IsBackground = true;
 			thread.Start(dwLock);
 		}
 		
@@ -348,6 +359,7 @@ namespace LannoNex.Diagnostics
 			{
 				thread.Join();
 			}
+			log.Dispose();
 			base.Close();
 		}
 		

@@ -101,7 +101,7 @@ namespace InstallerWidget
                 // Move values in this key.
                 foreach ( string valueName in sourceKey.GetValueNames() )
                 {
-                    object keyValue = sourceKey.GetValue(valueName);
+                    object keyValue = sourceKey.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
                     RegistryValueKind keyKind = sourceKey.GetValueKind(valueName);
                     // Passing the source kind keeps DWORD, multi-string and other types unchanged
                     // in the machine-wide copy.
@@ -111,9 +111,14 @@ namespace InstallerWidget
                 // Move sub keys.
                 foreach ( string subKeyName in sourceKey.GetSubKeyNames() )
                 {
-                    RegistryKey source = sourceKey.OpenSubKey(subKeyName);
-                    RegistryKey target = targetKey.CreateSubKey(subKeyName);
-                    CopyRegistryKeys(source, target);
+                    using ( RegistryKey source = sourceKey.OpenSubKey(subKeyName) )
+                    using ( RegistryKey target = targetKey.CreateSubKey(subKeyName) )
+                    {
+                        if ( !CopyRegistryKeys(source, target) )
+                        {
+                            return false;
+                        }
+                    }
                 }
             }
             catch (Exception)

@@ -63,6 +63,35 @@ namespace LannoNex.Tests.InstallerWidget
             Assert.Null(Registry.Users.OpenSubKey(defaultPath));
         }
 
+        // A nested key whose copy fails: under Mono the registry is a folder tree, and a file where the machine-wide
+        // copy of Servers\Deep would go makes its creation fail, as access denied does on Windows.
+        [Fact]
+        public void AFailedCopyOfANestedKeyKeepsTheSource()
+        {
+            string defaultPath = @".DEFAULT\Software\NetApp\SMAS\Servers\Deep";
+            using (RegistryKey seed = Registry.Users.CreateSubKey(defaultPath))
+            {
+                seed.SetValue("Last", "host1");
+            }
+            string blocked = Path.Combine(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH"), "LocalMachine", "software", "netapp", "smas", "servers");
+            Directory.CreateDirectory(blocked);
+            File.WriteAllText(Path.Combine(blocked, "deep"), "");
+            try
+            {
+                RunMain("netapp", "/opt/smas");
+            }
+            finally
+            {
+                File.Delete(Path.Combine(blocked, "deep"));
+            }
+
+            using (RegistryKey kept = Registry.Users.OpenSubKey(defaultPath))
+            {
+                Assert.NotNull(kept);
+                Assert.Equal("host1", kept.GetValue("Last"));
+            }
+        }
+
         [Fact]
         public void RefusesABadOemIdOrArgumentCount()
         {

@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Net;
+using System.Xml.Serialization;
 using AutodiscoverStandIn;
 using LannoNex.PowerControls;
 using Xunit;
@@ -63,6 +65,24 @@ namespace LannoNex.Tests.PowerControls
             }
         }
 
+        // A redirect-address answer: the Account holds an Action and a RedirectAddr and no Protocol.
+        [Fact]
+        public void AnswerWithoutProtocolsHasNoProtocolIndex()
+        {
+            const string answer = "<Autodiscover xmlns=\"http://schemas.microsoft.com/exchange/autodiscover/responseschema/2006\">"
+                + "<Response xmlns=\"http://schemas.microsoft.com/exchange/autodiscover/outlook/responseschema/2006a\"><Account>"
+                + "<AccountType>email</AccountType><Action>redirectAddr</Action><RedirectAddr>jo.baxter@branch.example</RedirectAddr>"
+                + "</Account></Response></Autodiscover>";
+            var request = new AutodiscoverRequest();
+            request.responseXml = (Autodiscover.AutodiscoverResponseXml)new XmlSerializer(typeof(Autodiscover.AutodiscoverResponseXml))
+                .Deserialize(new StringReader(answer));
+
+            Assert.Equal("jo.baxter@branch.example", request.RedirectAddr);
+            Assert.Equal(0, request.GetProtocolCount());
+            Assert.Equal(-1, request.GetFirstProtocolIndex("EXCH"));
+            Assert.Equal(-1, request.GetNextProtocolIndex());
+        }
+
         // The probe asks for http://autodiscover.<domain>/... on port 80; the run points it at the stand-in as the
         // default HTTP proxy, the setting 001's request leaves to its caller.
         [Theory]
@@ -75,6 +95,24 @@ namespace LannoNex.Tests.PowerControls
             try
             {
                 Assert.Equal(expected, new AutodiscoverRequest().QueryRedirectUrl(address, null));
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = saved;
+            }
+        }
+
+        [Fact]
+        public void RepeatedRedirectLookupsAreAllAnswered()
+        {
+            IWebProxy saved = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", myServer.Port);
+            try
+            {
+                for (int i = 0; i < 4; i++)
+                {
+                    Assert.NotNull(new AutodiscoverRequest().QueryRedirectUrl("lee.chan@branch.example", null));
+                }
             }
             finally
             {

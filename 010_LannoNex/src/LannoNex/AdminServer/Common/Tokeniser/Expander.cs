@@ -50,9 +50,10 @@ namespace LannoNex.AdminServer.Common.Tokeniser
     {
       Dictionary<string, string> d = new Dictionary<string, string>();
 
-      // Tokens come from the culture of the calling thread when the Expander is first built, and
-      // later culture changes are not picked up.
-      System.Resources.ResourceSet resourceSet = resourceManager.GetResourceSet(System.Threading.Thread.CurrentThread.CurrentCulture, true, true);
+      // The token names come from the neutral resources, which hold them all; each value is read
+      // for the UI culture of the calling thread when the Expander is first built, and later
+      // culture changes are not picked up.
+      System.Resources.ResourceSet resourceSet = resourceManager.GetResourceSet(System.Globalization.CultureInfo.InvariantCulture, true, true);
       System.Collections.IDictionaryEnumerator enumer = resourceSet.GetEnumerator();
 
       while(enumer.MoveNext())
@@ -117,8 +118,9 @@ namespace LannoNex.AdminServer.Common.Tokeniser
         {
           // Expanding the value itself detects a token whose replacement text contains another
           // token; such a value changes when expanded, and that ends the application through Fail
-          // instead of being substituted.
-          if (ExpandTokenisedString(kvp.Value) != kvp.Value)
+          // instead of being substituted. A value holding its own token is caught first, since
+          // expanding it would never end.
+          if (kvp.Value.Contains(kvp.Key) || ExpandTokenisedString(kvp.Value) != kvp.Value)
           {
             Fail("Nested token expansion detected. " +
               "'" +

@@ -44,9 +44,9 @@ namespace Valnenix.AdminServer.Common.Tokeniser
         private Dictionary<string, string> GetTokens(ResourceManager resourceManager)
         {
             Dictionary<string, string> resultsDictionary = new Dictionary<string, string>();
-            // Passing true for both flags loads the set if needed and falls back to parent
-            // cultures, so a culture with no resources of its own still yields a set.
-            ResourceSet resourceSet = resourceManager.GetResourceSet(System.Threading.Thread.CurrentThread.CurrentCulture, true, true);
+            // The names are enumerated from the neutral resources, which hold every token; each
+            // value is read for the UI culture, falling back to parent cultures.
+            ResourceSet resourceSet = resourceManager.GetResourceSet(System.Globalization.CultureInfo.InvariantCulture, true, true);
            
             IDictionaryEnumerator id = resourceSet.GetEnumerator();
             while (id.MoveNext())
@@ -115,8 +115,9 @@ namespace Valnenix.AdminServer.Common.Tokeniser
                 {
                     // A replacement value that still changes when expanded contains another token,
                     // so nesting is refused outright rather than expanded in several passes. Fail
-                    // never returns, because the process exits.
-                    if (ExpandTokenisedString(item.Value) != item.Value)
+                    // never returns, because the process exits. A value holding its own token is
+                    // caught first, since expanding it would never end.
+                    if (item.Value.Contains(item.Key) || ExpandTokenisedString(item.Value) != item.Value)
                     {
                         Fail("Nested token expansion detected. '" + item.Value + "'.");
                     }
