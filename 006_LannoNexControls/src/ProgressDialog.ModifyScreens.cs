@@ -129,6 +129,8 @@ namespace LannoNex.Controls
         {
             this.Text = op.Title;
 
+            this.progressControls.Clear();
+
             if (op.ProgressInfo == null || op.ProgressInfo.Count == 0)
             {
                 return;
