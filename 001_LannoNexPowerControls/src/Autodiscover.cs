@@ -113,14 +113,14 @@ namespace LannoNex.PowerControls
 
             try
             {
-                HttpWebRequest webSitemapReq = (HttpWebRequest)WebRequest.Create(addressTry);
-                webSitemapReq.Method = "GET";
-                webSitemapReq.AuthenticationLevel = AuthenticationLevel.None;
-                webSitemapReq.ImpersonationLevel = System.Security.Principal.TokenImpersonationLevel.Anonymous;
-                webSitemapReq.AllowAutoRedirect = false;
-                webSitemapReq.PreAuthenticate = false;
+                HttpWebRequest redirectRequest = (HttpWebRequest)WebRequest.Create(addressTry);
+                redirectRequest.Method = "GET";
+                redirectRequest.AuthenticationLevel = AuthenticationLevel.None;
+                redirectRequest.ImpersonationLevel = System.Security.Principal.TokenImpersonationLevel.Anonymous;
+                redirectRequest.AllowAutoRedirect = false;
+                redirectRequest.PreAuthenticate = false;
 
-                using (HttpWebResponse myHttpWebResponse = (HttpWebResponse)webSitemapReq.GetResponse())
+                using (HttpWebResponse myHttpWebResponse = (HttpWebResponse)redirectRequest.GetResponse())
                 if (myHttpWebResponse.StatusCode == HttpStatusCode.MovedPermanently ||
                     myHttpWebResponse.StatusCode == HttpStatusCode.Found)
                 {
@@ -235,14 +235,14 @@ namespace LannoNex.PowerControls
         private static void SerializeRequest(string emailAddress, Stream requestStream)
         {
             AutodiscoverRequestXml requestXml = AutodiscoverRequestXml.NewRequest(emailAddress);
-            XmlSerializer x = new XmlSerializer(typeof(AutodiscoverRequestXml));
-            x.Serialize(requestStream, requestXml);
+            XmlSerializer serializer = new XmlSerializer(typeof(AutodiscoverRequestXml));
+            serializer.Serialize(requestStream, requestXml);
         }
 
         private static AutodiscoverResponseXml DeserializeResponse(Stream responseStream)
         {
-            XmlSerializer x = new XmlSerializer(typeof(AutodiscoverResponseXml));
-            return x.Deserialize(responseStream) as AutodiscoverResponseXml;
+            XmlSerializer serializer = new XmlSerializer(typeof(AutodiscoverResponseXml));
+            return serializer.Deserialize(responseStream) as AutodiscoverResponseXml;
         }
 
         /// <summary>
