@@ -1,4 +1,4 @@
-// Example: queries an Autodiscover endpoint (e.g. stubs/AutodiscoverStandIn) with 001's AutodiscoverRequest for two
+// Example: queries an Autodiscover endpoint (e.g. stubs/AutodiscoverStandIn) with LannoNex.PowerControls' AutodiscoverRequest for two
 // mailboxes and an unknown address, and prints what it returns.
 using System;
 using System.Linq;

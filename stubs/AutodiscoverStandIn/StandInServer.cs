@@ -1,5 +1,5 @@
 // Stand-in for an Exchange Autodiscover endpoint (not the real server): a small HTTP listener on 127.0.0.1 that
-// answers the Outlook Autodiscover POST of 001 (LannoNex.PowerControls) from its own short list of mailboxes,
+// answers the Outlook Autodiscover POST of LannoNex.PowerControls from its own short list of mailboxes,
 // the Autodiscover error reply (code 600) for an address it does not hold, and the anonymous GET redirect probe
 // for http://autodiscover.<domain>/autodiscover/autodiscover.xml of a domain it holds (when reached as a proxy).
 using System;

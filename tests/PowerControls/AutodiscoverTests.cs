@@ -8,7 +8,7 @@ using Xunit;
 
 namespace LannoNex.Tests.PowerControls
 {
-    /// <summary>001's Autodiscover client against the stand-in endpoint (stubs/AutodiscoverStandIn), started in-process on a free port.</summary>
+    /// <summary>LannoNex.PowerControls' Autodiscover client against the stand-in endpoint (stubs/AutodiscoverStandIn), started in-process on a free port.</summary>
     public class AutodiscoverTests : IDisposable
     {
         private readonly StandInServer myServer = new StandInServer(0);
@@ -84,7 +84,7 @@ namespace LannoNex.Tests.PowerControls
         }
 
         // The probe asks for http://autodiscover.<domain>/... on port 80; the run points it at the stand-in as the
-        // default HTTP proxy, the setting 001's request leaves to its caller.
+        // default HTTP proxy, the setting LannoNex.PowerControls' request leaves to its caller.
         [Theory]
         [InlineData("jo.baxter@corp.example", "https://autodiscover.corp.example/autodiscover/autodiscover.xml")]
         [InlineData("jo.baxter@elsewhere.example", null)]
