@@ -30,10 +30,9 @@ namespace Valnenix.CLM.Tokeniser
             Dictionary<string, string> dictionary = new Dictionary<string, string>();
             foreach (TokenNameValuePair token in tokens)
             {
-                TokenNameValuePair stringToken = token;
                 // The doubled braces escape to literals, so a token named Title becomes the key
                 // "{Title}". A duplicate name makes Add throw.
-                dictionary.Add(string.Format(@"{{{0}}}", stringToken.TokenName), stringToken.TokenValue);
+                dictionary.Add(string.Format(@"{{{0}}}", token.TokenName), token.TokenValue);
             }
             return dictionary;
         }

@@ -27,10 +27,10 @@ namespace Valnenix.CLM.Tokeniser {
             }
         }
 
-        public static string ConvertToLf(string p) {
+        public static string ConvertToLf(string text) {
             // Replaces the four-character escape sequence with a real CRLF. A lone "\\n" is left
             // as it is.
-            return p.Replace("\\r\\n", "\r\n");
+            return text.Replace("\\r\\n", "\r\n");
         }
 
         private string MangledBrandID() {
