@@ -26,7 +26,7 @@ namespace Config.ConfigTokens
         {
             IList<TokenNameValuePair> tokenNameValuePairList = new List<TokenNameValuePair>();
 
-            IEnumerable<PropertyInfo> matchingProperties = GatherPropsWithGivenType();
+            IEnumerable<PropertyInfo> matchingProperties = GatherStringProperties();
 
             foreach (var property in matchingProperties)
             {
@@ -38,14 +38,14 @@ namespace Config.ConfigTokens
             return tokenNameValuePairList;
         }
 
-      private IEnumerable<PropertyInfo> GatherPropsWithGivenType()
+        private IEnumerable<PropertyInfo> GatherStringProperties()
         {
             // Uses the runtime type, so string properties of a subclass are included.
-            var typeOfTokenValue = instanceOfClassWithTokens.GetType();
+            var instanceType = instanceOfClassWithTokens.GetType();
 
             // Only string-typed public instance properties are kept, matched by full type name;
             // readable non-string properties are skipped.
-            return typeOfTokenValue.GetProperties().Where(x => x.PropertyType.FullName == "System.String");
+            return instanceType.GetProperties().Where(x => x.PropertyType.FullName == "System.String");
         }
     }
 }
