@@ -169,7 +169,7 @@ namespace LannoNex.Diagnostics
 		}
 
 		
-		//" This method creates the directories that are needed to hold the logging files "
+		// This method creates the directories that are needed to hold the logging files
 		private bool CreateDirectory(string directory)
 		{
 			lock(directoryLock)
@@ -213,7 +213,6 @@ namespace LannoNex.Diagnostics
 		/// </summary>
 		private byte[] MessageToBytes(int callingThreadId,string message, string detail, bool failure)
 		{
-			int threadId = Thread.CurrentThread.ManagedThreadId;
 			StringBuilder buf = new StringBuilder();
 			buf.Append(DateTime.Now.ToString("ddd\t"));
 			buf.Append(DateTime.Now.ToString("MMM dd,yyyy\t"));
@@ -274,7 +273,7 @@ namespace LannoNex.Diagnostics
 		private ManualResetEvent eventCloseThread = null;
 		private ManualResetEvent dataWaiting = new ManualResetEvent(false);
 		
-		public void QueueManager(object dwLock)
+		public void QueueManager(object state)
 		{			
 			while(true)
 			{
@@ -329,7 +328,7 @@ namespace LannoNex.Diagnostics
 			}//while(true)
 		}
 
-		private object dwLock = new Object();
+		private object threadState = new Object();
 		public ValnenixLogTraceListener(string applicationName)
 		{
 			// Each listener has its own queue, file, close event and worker. The worker is a
@@ -340,7 +339,7 @@ namespace LannoNex.Diagnostics
 			eventCloseThread = new ManualResetEvent(false);
 			thread = new Thread(new ParameterizedThreadStart(QueueManager));
 			thread.IsBackground = true;
-			thread.Start(dwLock);
+			thread.Start(threadState);
 		}
 		
 		public override void Close()
