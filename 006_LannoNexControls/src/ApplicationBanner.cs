@@ -34,16 +34,14 @@ namespace LannoNex.Controls
         /// the control</param>
         public void InitializeBanner(Bitmap right, Bitmap left, Bitmap fill)
         {
-            Bitmap r = (Bitmap) right;
             // Fuchsia pixels become transparent so the fill shows through around the picture.
             // MakeTransparent changes the bitmap passed in, so any other user of that bitmap sees
             // the change too.
-            r.MakeTransparent(Color.Fuchsia);
-            this.rightImage.Image = r;
+            right.MakeTransparent(Color.Fuchsia);
+            this.rightImage.Image = right;
 		
-            Bitmap l = (Bitmap) left;
-            l.MakeTransparent(Color.Fuchsia);
-            this.leftImage.Image = l;
+            left.MakeTransparent(Color.Fuchsia);
+            this.leftImage.Image = left;
 
             this.BackgroundImage = fill;
 

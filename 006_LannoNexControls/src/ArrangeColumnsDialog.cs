@@ -94,14 +94,14 @@ namespace LannoNex.Controls
             {
                 if (column.Visible == true)
                 {
-                    this.listBoxCurrent.Items.Add((object)column);
+                    this.listBoxCurrent.Items.Add(column);
                 }
                 else
                 {
                     // don't add columns with no display name to the available list
                     if (column.DisplayName.Length > 0)
                     {
-                        this.listBoxAvailable.Items.Add((object)column);
+                        this.listBoxAvailable.Items.Add(column);
                     }
                 }
             }
@@ -222,19 +222,19 @@ namespace LannoNex.Controls
                     IListColumn selectedColumn =
                         this.listBoxCurrent.Items[selectedIndex] as IListColumn;
 
-                    IListColumn nextColumn =
+                    IListColumn previousColumn =
                         (IListColumn)this.listBoxCurrent.Items[selectedIndex - 1];
 
                     // The selected column takes the display index of its upper neighbour. For
                     // example, DisplayIndex 3 next to 2 is sent to 2. The model is told before the
                     // list box changes.
                     this.currentListColumns.ColumnOrderChanged(selectedColumn.Name,
-                        nextColumn.DisplayIndex);
+                        previousColumn.DisplayIndex);
 
                     this.listBoxCurrent.Items.RemoveAt(selectedIndex);
 
                     this.listBoxCurrent.Items.Insert(selectedIndex - 1,
-                        (object)selectedColumn);
+                        selectedColumn);
 
                     // After the insert, the old index holds the neighbour. Clearing it leaves only
                     // the moved column selected, which keeps Up and Down usable.
@@ -284,7 +284,7 @@ namespace LannoNex.Controls
                     this.listBoxCurrent.Items.RemoveAt(selectedIndex);
 
                     this.listBoxCurrent.Items.Insert(selectedIndex + 1,
-                        (object)selectedColumn);
+                        selectedColumn);
 
                     this.listBoxCurrent.SetSelected(selectedIndex, false);
                     this.listBoxCurrent.SetSelected(selectedIndex + 1, true);
@@ -320,14 +320,14 @@ namespace LannoNex.Controls
                 selectedColumn.Visible = false;
                 // The available list is sorted, so the column lands in its sorted place, not at
                 // the end.
-                this.listBoxAvailable.Items.Add((object)selectedColumn);
+                this.listBoxAvailable.Items.Add(selectedColumn);
 
                 // A hidden column is sent to display index Count, which is past every visible
                 // column.
                 this.currentListColumns.ColumnOrderChanged(selectedColumn.Name,
                     this.currentListColumns.Count);
 
-                this.listBoxCurrent.Items.Remove((object)selectedColumn);
+                this.listBoxCurrent.Items.Remove(selectedColumn);
             }
 
             UpdateUI();
@@ -351,7 +351,7 @@ namespace LannoNex.Controls
             {
                 IListColumn column = (IListColumn)col;
                 column.Visible = false;
-                this.listBoxAvailable.Items.Add((object)column);
+                this.listBoxAvailable.Items.Add(column);
 
                 this.currentListColumns.ColumnOrderChanged(column.Name,
                     this.currentListColumns.Count);
@@ -399,8 +399,8 @@ namespace LannoNex.Controls
 
                 // The current list is unsorted, so the column is appended at the end, matching the
                 // order it was just given.
-                this.listBoxCurrent.Items.Add((object)selectedColumn);
-                this.listBoxAvailable.Items.Remove((object)selectedColumn);
+                this.listBoxCurrent.Items.Add(selectedColumn);
+                this.listBoxAvailable.Items.Remove(selectedColumn);
             }
 
             UpdateUI();
@@ -436,7 +436,7 @@ namespace LannoNex.Controls
                 }
 
                 this.currentListColumns.ColumnOrderChanged(column.Name, order);
-                this.listBoxCurrent.Items.Add((object)column);
+                this.listBoxCurrent.Items.Add(column);
             }
 
             this.listBoxAvailable.Items.Clear();

@@ -336,10 +336,8 @@ namespace LannoNex.Controls
             // int.MinValue means there is no operation. ReportProgress ignores that id.
             if (opInfo == null) { return int.MinValue; }
 
-            int id = opInfo.AddProgress(status, maxStatusLines,
+            return opInfo.AddProgress(status, maxStatusLines,
                 percentageComplete, final, progressStageType);
-
-            return id;
         }
 
         public void ReportProgress(int id, string status, int percentageComplete,

@@ -207,8 +207,7 @@ namespace LannoNex.Controls {
 			const string methodName = "LannoNexDataGridView::SetupGridData";
 			Logger.MethodStart(methodName);
 
-			List<IListColumn> cols = listProvider.GetCurrentColumns();
-			SetupColumns(cols);
+			SetupColumns(listProvider.GetCurrentColumns());
 			
 			if (listProvider != null) {
 				this.RowCount = listProvider.GetCount();
@@ -828,8 +827,7 @@ namespace LannoNex.Controls {
 			const string methodName = "LannoNexDataGridView::LannoNexDataGridView_ColumnDisplayIndexChanged";
 			Logger.MethodStart(methodName);
 
-			ListProviderColumns listColumns = this.listProvider.GetCurrentColumns();
-			listColumns.ColumnOrderChanged(e.Column.Name, e.Column.DisplayIndex);
+			this.listProvider.GetCurrentColumns().ColumnOrderChanged(e.Column.Name, e.Column.DisplayIndex);
 
 			Logger.MethodEnd(methodName);
 		}
@@ -838,8 +836,7 @@ namespace LannoNex.Controls {
 			const string methodName = "LannoNexDataGridView::LannoNexDataGridView_ColumnWidthChanged";
 			Logger.MethodStart(methodName);
 
-			ListProviderColumns listColumns = this.listProvider.GetCurrentColumns();
-			listColumns.ColumnWidthChanged(e.Column.Name, e.Column.Width);
+			this.listProvider.GetCurrentColumns().ColumnWidthChanged(e.Column.Name, e.Column.Width);
 
 			Logger.MethodEnd(methodName);
 		}

@@ -89,44 +89,44 @@ namespace LannoNex.Controls
             if (provider != null && (allowBlank || !string.IsNullOrEmpty(this.Text)))
             {
                 //get the collection
-               System.Collections.Specialized.StringCollection q = provider.Strings;
+               System.Collections.Specialized.StringCollection history = provider.Strings;
 
                 //if not null
-                if (q != null)
+                if (history != null)
                 {
                     //see if this item is already in the collection, if so remove it and reinsert at top of list
-                    bool f = false;
+                    bool found = false;
                     // A match is moved to the front and the loop stops after the first match, so
                     // any later duplicates stay where they are.
-                    for (int i = 0; !f && i < q.Count; i++)
+                    for (int i = 0; !found && i < history.Count; i++)
                     {
                         // With IgnoreCase set, the stored entry is replaced by the current text,
                         // so its casing follows the newest entry.
-                        if (string.Compare(q[i], this.Text, ignoreCase) == 0)
+                        if (string.Compare(history[i], this.Text, ignoreCase) == 0)
                         {
-                            q.RemoveAt(i);
-                            q.Insert(0, this.Text);
-                            f = true;
+                            history.RemoveAt(i);
+                            history.Insert(0, this.Text);
+                            found = true;
                         }
                     }
                     //if it is not already in the list
-                    if (!f)
+                    if (!found)
                     {
                         //if the list is already at the max size remove the last item and insert the new item at
                         //front of list
-                        if (q.Count >= maxCount)
+                        if (history.Count >= maxCount)
                         {
                             // Inserting first and then removing at maxCount drops the oldest
                             // entry. With maxCount 5 and five entries, the new text goes to index
                             // 0 and the old last entry, now at index 5, is removed. If the list
                             // already holds more than maxCount entries, only one is removed.
-                            q.Insert(0, this.Text);
-                            q.RemoveAt(maxCount);
+                            history.Insert(0, this.Text);
+                            history.RemoveAt(maxCount);
                         }
                         //size is smaller than max so just insert new item at front of list
                         else
                         {
-                            q.Insert(0, this.Text);
+                            history.Insert(0, this.Text);
                         }
                     }
                 }
@@ -145,14 +145,14 @@ namespace LannoNex.Controls
         {
             if (provider != null)
             {
-                System.Collections.Specialized.StringCollection q = provider.Strings;
+                System.Collections.Specialized.StringCollection history = provider.Strings;
             
-                if (q != null)
+                if (history != null)
                 {
                     //clear the list
                     Items.Clear();
                     //add the strings one by one
-                    foreach (string s in q)
+                    foreach (string s in history)
                     {
                         Items.Add(s);
                     }

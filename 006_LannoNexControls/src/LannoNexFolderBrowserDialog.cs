@@ -16,7 +16,7 @@ namespace LannoNex.Controls
         /// <summary>
         /// Hides the new-folder button; only added when ShowNewFolderButton is false.
         /// </summary>
-        private const int BIF_NONEWFOLDERBUTTONG = 0x0200;
+        private const int BIF_NONEWFOLDERBUTTON = 0x0200;
         // Message from browser
         private const int BFFM_SETSELECTION = 1127;
         /// <summary>
@@ -92,7 +92,7 @@ namespace LannoNex.Controls
 			
 			// Flags are distinct bits, so adding equals OR-ing here.
 			if (!showNewFolderButton) {
-				flags += BIF_NONEWFOLDERBUTTONG;
+				flags += BIF_NONEWFOLDERBUTTON;
 			}
 
 			// Allocations -- native memory we _must_ free.
@@ -216,15 +216,12 @@ namespace LannoNex.Controls
 		/// <summary> Return an IMalloc which we can use to free our allocated memory. </summary>
 		///
 		private static IMalloc GetSHMalloc() {
-			IMalloc iRet = null;
 			IMalloc[] ppMalloc = new IMalloc[1];
 			
 			// Get allocator to free native memory.
 			SHGetMalloc(ppMalloc);
 
-			iRet = ppMalloc[0];
-
-			return iRet;
+			return ppMalloc[0];
 		}	
 		#endregion
 

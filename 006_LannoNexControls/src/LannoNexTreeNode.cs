@@ -31,63 +31,61 @@ namespace LannoNex.Controls
 		#endregion
 
 		#region Interface Methods
-		public virtual void AddNode(LannoNexTreeNode kotn)
+		public virtual void AddNode(LannoNexTreeNode node)
 		{
 			// Logged under the tree view name even though this is the node class.
 			string MethodName = "LannoNexTreeView.AddNode";
-			Logger.MethodStart(MethodName, new object[] { kotn });
+			Logger.MethodStart(MethodName, new object[] { node });
 
-			if (kotn == null)
+			if (node == null)
 			{
-				throw new ArgumentNullException("kotn");
+				throw new ArgumentNullException("node");
 			}
 
-			this.Nodes.Add(kotn);
+			this.Nodes.Add(node);
 			
 			// Children are not created here; a placeholder makes the node expandable until
 			// LoadChildren runs.
-			if (kotn.GetChildCount() > 0)
+			if (node.GetChildCount() > 0)
 			{
-				LannoNexDummyNode node = new LannoNexDummyNode();
-				kotn.Nodes.Add(node);
+				node.Nodes.Add(new LannoNexDummyNode());
 			}
 
 			Logger.MethodEnd(MethodName);
 		}
 
-		public virtual void InsertNode(int index, LannoNexTreeNode kotn)
+		public virtual void InsertNode(int index, LannoNexTreeNode node)
 		{
 			// Logs under the same name as AddNode.
 			string MethodName = "LannoNexTreeView.AddNode";
-			Logger.MethodStart(MethodName, new object[] { kotn });
+			Logger.MethodStart(MethodName, new object[] { node });
 
-			if (kotn == null)
+			if (node == null)
 			{
-				throw new ArgumentNullException("kotn");
+				throw new ArgumentNullException("node");
 			}
 
-			this.Nodes.Insert(index, kotn);
+			this.Nodes.Insert(index, node);
 			
 			// Same placeholder rule as AddNode, applied after insertion at the given index.
-			if (kotn.GetChildCount() > 0)
+			if (node.GetChildCount() > 0)
 			{
-				LannoNexDummyNode node = new LannoNexDummyNode();
-				kotn.Nodes.Add(node);
+				node.Nodes.Add(new LannoNexDummyNode());
 			}
 
 			Logger.MethodEnd(MethodName);
 		}
 
-		public virtual void RemoveNode(LannoNexTreeNode kotn)
+		public virtual void RemoveNode(LannoNexTreeNode node)
 		{
 			// The tree is told before the node leaves the collection, while it is still attached.
 			if (this.TreeView != null && this.TreeView is LannoNexTreeView)
 			{
 				LannoNexTreeView tree = this.TreeView as LannoNexTreeView;
-				tree.NodeRemoved(kotn);
+				tree.NodeRemoved(node);
 			}
 
-			this.Nodes.Remove(kotn);		
+			this.Nodes.Remove(node);		
 		}
 		#endregion
 	}

@@ -118,8 +118,7 @@ namespace LannoNex.Controls
                     // The placeholder makes the node show an expand button before any real
                     // children exist. LoadChildNodes treats a lone placeholder as the sign that
                     // children are still to be loaded.
-                    LannoNexDummyNode dummyNode = new LannoNexDummyNode();
-                    node.Nodes.Add(dummyNode);
+                    node.Nodes.Add(new LannoNexDummyNode());
                 }
             }
             catch (Exception ex)
@@ -423,8 +422,7 @@ namespace LannoNex.Controls
             if (e.Button == System.Windows.Forms.MouseButtons.Right)
             {
                 Point p = new Point(e.X, e.Y);
-                TreeNode n = this.GetNodeAt(p);
-                this.RunContextMenu(n);
+                this.RunContextMenu(this.GetNodeAt(p));
             }
             else
             {
@@ -647,8 +645,7 @@ namespace LannoNex.Controls
             base.OnBeforeExpand(e);
 
             // This is a hard cast, so every node that can expand must be a LannoNexTreeNode.
-            LannoNexTreeNode node = (LannoNexTreeNode)e.Node;
-            LoadChildNodes(node, this);
+            LoadChildNodes((LannoNexTreeNode)e.Node, this);
             Logger.MethodEnd(methodName);
         }
 

@@ -47,9 +47,7 @@ namespace LannoNex.Controls
             // Height is multiplied, not added. A 20 px label with 3 lines becomes 60 px. The
             // height change fires lblStatus_SizeChanged, which moves the bar and resizes this
             // control.
-            int normalHeight = this.lblStatus.Height;
-            int growth = normalHeight * this.statusLineCount;
-            this.lblStatus.Height = growth;
+            this.lblStatus.Height *= this.statusLineCount;
         }
 
 
@@ -94,7 +92,7 @@ namespace LannoNex.Controls
                     this.pgBar.Anchor = this.pgBar.Anchor & ~AnchorStyles.Right;
                 }
 
-                pct = Convert.ToDouble(percentage / 100.0);
+                pct = percentage / 100.0;
 
                 if (Convert.ToInt32((this.pgBarContainer.Width + 5) * pct) != this.pgBar.Width)
                 {

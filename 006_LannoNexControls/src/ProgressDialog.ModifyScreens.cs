@@ -38,8 +38,8 @@ namespace LannoNex.Controls
 
             // Wire-up
             opInfo.ProgressAdded += opInfo_ProgressAdded;
-            opInfo.ProgressUpdated += progressInfo_ProgressUpdated;
-            opInfo.Completed += progressInfo_Completed;
+            opInfo.ProgressUpdated += opInfo_ProgressUpdated;
+            opInfo.Completed += opInfo_Completed;
 
             // Test cancelability
             this.btnCancel.Visible = opInfo.Cancelable;
@@ -113,13 +113,13 @@ namespace LannoNex.Controls
         private void DisableCloseBox()
         {
             // Get system menu handle
-            IntPtr mainMenu = GetSystemMenu(this.Handle, false);
+            IntPtr systemMenu = GetSystemMenu(this.Handle, false);
 
             // Get the number of menu items
-            int menuItemCount = GetMenuItemCount(mainMenu);
+            int menuItemCount = GetMenuItemCount(systemMenu);
 
             // Remove close
-            RemoveMenu(mainMenu, menuItemCount - 1, MF_BYPOSITION);
+            RemoveMenu(systemMenu, menuItemCount - 1, MF_BYPOSITION);
         }
         #endregion
 
@@ -138,9 +138,7 @@ namespace LannoNex.Controls
 
             for (int i = 0; i < op.ProgressInfo.Count; i++)
             {
-                ProgressInfo info = op.ProgressInfo[i];
-
-                this.AddProgressBar(info, i);
+                this.AddProgressBar(op.ProgressInfo[i], i);
             }
         }
 
@@ -299,7 +297,7 @@ namespace LannoNex.Controls
         /// time the user provides progress, this dialogs window procedure will pick
         /// it up and use the given position number to update the progress bar.
         /// </summary>
-        private void progressInfo_ProgressUpdated(object sender, ProgressUpdatedEventArgs e)
+        private void opInfo_ProgressUpdated(object sender, ProgressUpdatedEventArgs e)
         {
             IProgressControl pc = null;
 
@@ -333,9 +331,9 @@ namespace LannoNex.Controls
 
         /// <summary>
         /// We let the user complete the status bars and we can bring ourselves to a complete
-        /// by handling the Completed event of the progressInfo class.
+        /// by handling the Completed event of the operation.
         /// </summary>
-        private void progressInfo_Completed()
+        private void opInfo_Completed()
         {
             this.CompleteAndClose();
         }
@@ -344,8 +342,8 @@ namespace LannoNex.Controls
         {
             // Disconnect the operation, so showing the dialog again does not subscribe twice
             this.opInfo.ProgressAdded -= opInfo_ProgressAdded;
-            this.opInfo.ProgressUpdated -= progressInfo_ProgressUpdated;
-            this.opInfo.Completed -= progressInfo_Completed;
+            this.opInfo.ProgressUpdated -= opInfo_ProgressUpdated;
+            this.opInfo.Completed -= opInfo_Completed;
 
             // Notify who ever is listening
             closed.Set();

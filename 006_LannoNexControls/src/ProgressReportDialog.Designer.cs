@@ -90,7 +90,7 @@ namespace LannoNex.Controls
             this.ShowIcon = false;
             this.ShowInTaskbar = false;
             this.SizeGripStyle = System.Windows.Forms.SizeGripStyle.Show;
-            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.ProgressDialog_FormClosed);
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.ProgressReportDialog_FormClosed);
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.ProgressReportDialog_FormClosing);
             this.ResumeLayout(false);
             this.PerformLayout();

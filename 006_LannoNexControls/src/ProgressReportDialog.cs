@@ -323,10 +323,9 @@ namespace LannoNex.Controls
             Diagnostics.Logger.MethodStart(methodName);
 
             this.printDialog1.Document = this.printDocument1;
-            string progressReport = this.reportTextBox.Text;
             // A fresh reader for each print job restarts at the first line. PrintPage keeps
             // reading from where the previous page stopped.
-            myStringReader = new StringReader(progressReport);
+            myStringReader = new StringReader(this.reportTextBox.Text);
 
             // Show the dialog and report on the answer
             if (this.printDialog1.ShowDialog() == DialogResult.OK)
@@ -460,7 +459,7 @@ namespace LannoNex.Controls
         /// The handlers are removed so that showing the dialog again with the same operation does
         /// not subscribe twice. closed is signaled last, after they are detached.
         /// </summary>
-        private void ProgressDialog_FormClosed(object sender, FormClosedEventArgs e)
+        private void ProgressReportDialog_FormClosed(object sender, FormClosedEventArgs e)
         {
             // Disconnect the operation
             this.opInfo.ProgressUpdated -= new EventHandler<ProgressUpdatedEventArgs>(opInfo_ProgressUpdated);
@@ -512,12 +511,12 @@ namespace LannoNex.Controls
             const string methodName = "ProgressReportDialog::saveTextReportDialog_FileOk";
             try
             {
-                SaveFileDialog temp = sender as SaveFileDialog;
-                if (temp != null)
+                SaveFileDialog dialog = sender as SaveFileDialog;
+                if (dialog != null)
                 {
-                    if (File.Exists(temp.FileName))
+                    if (File.Exists(dialog.FileName))
                     {
-                        DialogResult ret = MessageBox.Show(String.Format(Properties.Resources.STR_FILE_EXISTS_ERR_FORMAT, temp.FileName),
+                        DialogResult ret = MessageBox.Show(String.Format(Properties.Resources.STR_FILE_EXISTS_ERR_FORMAT, dialog.FileName),
                             Properties.Resources.STR_FILE_EXISTS_CAPTION,
                             MessageBoxButtons.YesNo,
                             MessageBoxIcon.Exclamation,
@@ -551,10 +550,7 @@ namespace LannoNex.Controls
             String line = null;
             Font printFont = this.reportTextBox.Font;
             SolidBrush myBrush = new SolidBrush(Color.Black);
-            float linesPerPage;
-            {
-                linesPerPage = printFont.GetHeight(e.Graphics);
-            }
+            float lineHeight = printFont.GetHeight(e.Graphics);
             int marginHeight;
             int marginWidth;
             int left;
@@ -569,42 +565,12 @@ namespace LannoNex.Controls
             StringFormat strFormat;
             SizeF lineSize;
             {
-                {
-                    Rectangle bounds = e.PageBounds;
-                    {
-                        marginWidth = (bounds.Width - e.MarginBounds.Width) / 2;
-                    }
-                }
-                {
-                    Rectangle bounds = e.PageBounds;
-                    {
-                        marginHeight = (bounds.Height - e.MarginBounds.Height) / 2;
-                    }
-                }
-                {
-                    Rectangle bounds = e.PageBounds;
-                    {
-                        left = bounds.Left + marginWidth;
-                    }
-                }
-                {
-                    Rectangle bounds = e.PageBounds;
-                    {
-                        right = bounds.Right - marginWidth;
-                    }
-                }
-                {
-                    Rectangle bounds = e.PageBounds;
-                    {
-                        top = bounds.Top + marginHeight;
-                    }
-                }
-                {
-                    Rectangle bounds = e.PageBounds;
-                    {
-                        bottom = bounds.Bottom - marginHeight;
-                    }
-                }
+                marginWidth = (e.PageBounds.Width - e.MarginBounds.Width) / 2;
+                marginHeight = (e.PageBounds.Height - e.MarginBounds.Height) / 2;
+                left = e.PageBounds.Left + marginWidth;
+                right = e.PageBounds.Right - marginWidth;
+                top = e.PageBounds.Top + marginHeight;
+                bottom = e.PageBounds.Bottom - marginHeight;
                 y = top;
                 headingHeight = marginHeight;
                 footingHeight = marginHeight;
@@ -623,7 +589,7 @@ namespace LannoNex.Controls
                 e.Graphics.DrawString(String.Format(Properties.Resources.STR_PROGRESS_REPORT_PAGE_FOOTER_FMT, pageNumber), printFont, myBrush, footingRect, strFormat);
 
                 // Only carry on placing lines while another one still fits above the bottom border
-                while (y + linesPerPage <= bottom && (line = myStringReader.ReadLine()) != null)
+                while (y + lineHeight <= bottom && (line = myStringReader.ReadLine()) != null)
                 {
                     // MeasureString gives no height for an empty string, so a blank line is
                     // measured with sample text and still advances by one row. Passing the width
