@@ -1,4 +1,4 @@
-// Example data for the controls of 006: a list provider for the grid, its columns and cell formats, the nodes of the
+// Example data for the controls of LannoNex.Controls: a list provider for the grid, its columns and cell formats, the nodes of the
 // lazy tree and a history provider for the combo box. All in memory.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Example: a WinForms window with the controls and dialogs of 006 (LannoNex.Controls): banner and title bar, a grid
+// Example: a WinForms window with the controls and dialogs of LannoNex.Controls: banner and title bar, a grid
 // fed by a list provider, a lazy tree, a history combo box, and buttons that run the progress dialog and the progress
 // report dialog over a background operation. `--auto` plays each job by itself, prints what happened and closes;
 // before each window it prints "SHOT <name>" and waits 2 s, so a script can take a screenshot.
