@@ -28,7 +28,7 @@ namespace LannoNex.NaWrapper.Asup
             // path logs and returns false instead of throwing.
             Logger.MethodStart("AsupSender.LogMessage");
 
-            bool foundSystem = false;
+            bool messageLogged = false;
 
             try
             {
@@ -66,7 +66,7 @@ namespace LannoNex.NaWrapper.Asup
                 }
                 else
                 {
-                    foundSystem = true;
+                    messageLogged = true;
                 }
             }
             catch (NaAuthException e)
@@ -89,7 +89,7 @@ namespace LannoNex.NaWrapper.Asup
                 Logger.MethodEnd("AsupSender.LogMessage");
             }
 
-            return foundSystem;
+            return messageLogged;
         }
 
         private void SetVirtualServer(string vServerId)
