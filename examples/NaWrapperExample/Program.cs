@@ -1,4 +1,4 @@
-// Example: runs each job of 007_LannoNexNaWrapper against a filer (e.g. stubs/FilerStandIn) at host:port.
+// Example: runs each job of LannoNex.NaWrapper against a filer (e.g. stubs/FilerStandIn) at host:port.
 using System;
 using LannoNex.NaWrapper;
 using LannoNex.NaWrapper.Asup;

@@ -1,4 +1,4 @@
-// Filer stand-in: a small HTTP server on 127.0.0.1 that answers the four requests 007_LannoNexNaWrapper sends
+// Filer stand-in: a small HTTP server on 127.0.0.1 that answers the four requests LannoNex.NaWrapper sends
 // through stubs/NetApp.Manage (the empty-credential probe, system-get-version, vserver-get-iter,
 // ems-autosupport-log) from its own state: one user and password, a clustered flag, a list of vservers, and the
 // ASUP messages it has received, which it keeps and prints. Not a filer; for runs and tests on this machine.

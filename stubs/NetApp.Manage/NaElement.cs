@@ -1,5 +1,5 @@
 // Stand-in for the filer SDK's NaElement (NetApp.Manage), which no package registry serves: written from the
-// calls 007_LannoNexNaWrapper makes. One XML element of a request or reply: name, text, attributes, children.
+// calls LannoNex.NaWrapper makes. One XML element of a request or reply: name, text, attributes, children.
 using System.Collections.Generic;
 using System.Security;
 using System.Text;

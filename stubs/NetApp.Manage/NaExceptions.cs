@@ -1,5 +1,5 @@
 // Stand-in for the filer SDK's exceptions (NetApp.Manage), which no package registry serves: written from the
-// calls 007_LannoNexNaWrapper makes. NaServer raises NaAuthException when the filer answers HTTP 401 and
+// calls LannoNex.NaWrapper makes. NaServer raises NaAuthException when the filer answers HTTP 401 and
 // NaApiFailedException when the reply's results carry status "failed".
 using System;
 

@@ -1,5 +1,5 @@
 // Stand-in for the filer SDK's NaServer (NetApp.Manage), which no package registry serves: written from the
-// calls 007_LannoNexNaWrapper makes. InvokeElem posts the request, wrapped in a <netapp> envelope, as XML over
+// calls LannoNex.NaWrapper makes. InvokeElem posts the request, wrapped in a <netapp> envelope, as XML over
 // HTTP with basic authentication to the server address ("host" or "host:port"), and returns the reply's
 // <results> element as an NaElement.
 using System;
