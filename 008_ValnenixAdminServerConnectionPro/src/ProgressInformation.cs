@@ -31,7 +31,7 @@ namespace Valnenix.AdminServer.ConnectionProgress
 					// restored first.
 					myProgressBar.Value = 0;
 					myProgressBar.Maximum = 100;
-					myProgressBar.Value = (int)value;
+					myProgressBar.Value = value;
 				}
 			}
 		}
