@@ -48,30 +48,30 @@ namespace LannoNex.AdminServer.Common.Tokeniser
 
     private Dictionary<string, string> GetTokens(ResourceManager resourceManager)
     {
-      Dictionary<string, string> d = new Dictionary<string, string>();
+      Dictionary<string, string> tokens = new Dictionary<string, string>();
 
       // The token names come from the neutral resources, which hold them all; each value is read
       // for the UI culture of the calling thread when the Expander is first built, and later
       // culture changes are not picked up.
       System.Resources.ResourceSet resourceSet = resourceManager.GetResourceSet(System.Globalization.CultureInfo.InvariantCulture, true, true);
-      System.Collections.IDictionaryEnumerator enumer = resourceSet.GetEnumerator();
+      System.Collections.IDictionaryEnumerator enumerator = resourceSet.GetEnumerator();
 
-      while(enumer.MoveNext())
+      while(enumerator.MoveNext())
       {
-        string key = enumer.Key.ToString();
+        string key = enumerator.Key.ToString();
         // Only resources whose name starts with "IDS_TOKEN_" become tokens, stored with braces
         // added, so "IDS_TOKEN_COMPANY_NAME" is matched as "{IDS_TOKEN_COMPANY_NAME}". Non-string
         // values are skipped.
         if (key.IndexOf("IDS_TOKEN_") == 0)
         {
-          object o = resourceManager.GetObject(key);
-          if (o is string)
+          object resource = resourceManager.GetObject(key);
+          if (resource is string)
           {
-            d.Add("{" + key + "}", o as string);
+            tokens.Add("{" + key + "}", resource as string);
           }
         }
       }
-      return d;
+      return tokens;
     }
 
     public static string ExpandTokenisedString(string tokenisedString)

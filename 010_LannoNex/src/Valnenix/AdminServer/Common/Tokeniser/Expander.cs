@@ -48,10 +48,10 @@ namespace Valnenix.AdminServer.Common.Tokeniser
             // value is read for the UI culture, falling back to parent cultures.
             ResourceSet resourceSet = resourceManager.GetResourceSet(System.Globalization.CultureInfo.InvariantCulture, true, true);
            
-            IDictionaryEnumerator id = resourceSet.GetEnumerator();
-            while (id.MoveNext())
+            IDictionaryEnumerator enumerator = resourceSet.GetEnumerator();
+            while (enumerator.MoveNext())
             {
-                string resourceKey = id.Key.ToString();
+                string resourceKey = enumerator.Key.ToString();
                 // Only keys that start with the prefix count as tokens; the prefix elsewhere in a
                 // key does not match.
                 if (resourceKey.IndexOf("IDS_TOKEN_") == 0)
@@ -132,20 +132,20 @@ namespace Valnenix.AdminServer.Common.Tokeniser
 
         private string getNextToken(ref string workStr)
         {
-            int l = workStr.IndexOf('{');
-            if (l==-1 || l+2>=workStr.Length)
+            int start = workStr.IndexOf('{');
+            if (start==-1 || start+2>=workStr.Length)
             {
                 workStr = "";
                 return "";
             }
-            for (int i = l; i<workStr.Length; i++)
+            for (int i = start; i<workStr.Length; i++)
             {
                 switch (workStr[i])
                 {
-                    case '{': l = i; break;
+                    case '{': start = i; break;
                     case '}':
                         {
-                            string tok = workStr.Substring(l, i - l + 1);
+                            string tok = workStr.Substring(start, i - start + 1);
                             workStr = workStr.Substring(i + 1);
                             if (tok.Length < 2)
                                 return "";
