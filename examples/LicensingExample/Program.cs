@@ -1,7 +1,7 @@
 // Example: plays the host program of the licensing parts (016 and the parts it needs). It hands in what a host hands
 // in - the licence dialog's model and the registry service (Host.cs) - and runs each licensing job; each one reaches
 // the licence checks and stops there (refused, or free mode). No licence file, key or dongle data that passes is made.
-// It also does the host's part for the OEM checks (002, 012, 013): it takes the brand's OEM checker through
+// It also does the host's part for the OEM checks (LannoNex.CLM.Core, Valnenix.OEM.CLM.OEM, Valnenix.CLM.OCA): it takes the brand's OEM checker through
 // OEMCheckInformation and hands it to each reader, then prints the agents with their status and the checker's answers.
 // `--auto` fills in the licence dialog and the credentials prompt by itself; before pressing OK it prints
 // "SHOT <name>" and waits 2 s, so a script can take a screenshot.

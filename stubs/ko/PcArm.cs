@@ -1,4 +1,4 @@
-// Stand-in for ko.dll, the backup product's library that 013's Allezo check loads from
+// Stand-in for ko.dll, the backup product's library that Valnenix.CLM.OCA's Allezo check loads from
 // <SSPRODIR>\tools\ko.dll and asks through pcArm.pcArm.PcExQuery(string) whether the licence's
 // machine hash is licensed here. It is a licence check, so it always refuses: it returns a
 // non-zero code for every hash and knows of no licensed machine.
