@@ -78,10 +78,10 @@ namespace LannoNex.AdminServer.Common.Cam
         {
             const string METHOD = "ClientAccessModule::ClientAccessModule";
             Logger.MethodStart(METHOD);
-            // A due time of -1 creates the timer disabled. It stays idle until Connect succeeds.
+            // A due time of Timeout.Infinite creates the timer disabled. It stays idle until Connect succeeds.
             // The callback runs on a thread-pool thread, so pings can overlap calls made from the
             // UI thread.
-            myKeepAliveTimer = new System.Threading.Timer(new TimerCallback(KeepAlive), null, -1, RENEWAL_RATE_NORMAL);
+            myKeepAliveTimer = new System.Threading.Timer(new TimerCallback(KeepAlive), null, Timeout.Infinite, RENEWAL_RATE_NORMAL);
             myServicesAreOpen = false;
             myBailingOut = false;
             Logger.MethodEnd(METHOD);
@@ -105,7 +105,7 @@ namespace LannoNex.AdminServer.Common.Cam
                 myBailingOut = true;
                 if (myKeepAliveTimer != null)
                 {
-                    myKeepAliveTimer.Change(-1, -1);
+                    myKeepAliveTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 }
             }
             finally

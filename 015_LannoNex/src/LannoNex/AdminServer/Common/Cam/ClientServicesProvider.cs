@@ -40,7 +40,7 @@ namespace LannoNex.AdminServer.Common.Cam
 
         string myServerURL;
 
-        private List<ServiceSessionInformation> myServiceList;
+        private List<ServiceSessionInformation> mySessionList;
 
         /// <summary>
         /// Static because a channel is registered once per process. Every instance shares it, and a
@@ -233,14 +233,14 @@ namespace LannoNex.AdminServer.Common.Cam
             finally
             {
                 // Runs on every exit path, so the log shows an empty list after any failure.
-                string s = "";
+                string serviceString = "";
 
                 foreach (ServiceInformation service in serviceInformation)
                 {
-                    s += string.Format("({0}) ", service.Name);
+                    serviceString += string.Format("({0}) ", service.Name);
                 }
 
-                Logger.Write(string.Format("List of services:{0}", s));
+                Logger.Write(string.Format("List of services:{0}", serviceString));
                 Logger.MethodEnd(PROCEDURE, result);
             }
         }
@@ -254,15 +254,15 @@ namespace LannoNex.AdminServer.Common.Cam
             }
             try
             {
-                Pair result = myRemoteServiceProvider.OpenServiceSessions(serviceList, commandObjectType);
-                IResult results = (IResult)result.First;
+                Pair resultPair = myRemoteServiceProvider.OpenServiceSessions(serviceList, commandObjectType);
+                IResult results = (IResult)resultPair.First;
 
                 if (results.Failed)
                 {
                     return ServiceErrorString(results.GetErrorDescription());
                 }
 
-                myServiceList = (List<ServiceSessionInformation>)result.Second;
+                mySessionList = (List<ServiceSessionInformation>)resultPair.Second;
                 
             }
             catch 
@@ -289,9 +289,9 @@ namespace LannoNex.AdminServer.Common.Cam
                 try
                 {
                     Logger.Write("Closing service sessions.");
-                    // Called even when no sessions were opened, in which case myServiceList is
+                    // Called even when no sessions were opened, in which case mySessionList is
                     // still null.
-                    myRemoteServiceProvider.CloseServiceSessions(myServiceList);
+                    myRemoteServiceProvider.CloseServiceSessions(mySessionList);
                     Logger.Write("Service sessions closed.");
                 }
                 catch (Exception exc)
@@ -304,9 +304,9 @@ namespace LannoNex.AdminServer.Common.Cam
                 }
                 // The local list is cleared only after the server accepted the close, so a failed
                 // close leaves the handles available for another attempt.
-                if(myServiceList != null)
+                if(mySessionList != null)
                 {
-                    myServiceList.Clear();
+                    mySessionList.Clear();
                 }
                 result = true;
                 return true;
@@ -332,9 +332,9 @@ namespace LannoNex.AdminServer.Common.Cam
                     return false;
                 }
 
-                // Before OpenServiceSessions has succeeded, myServiceList is null and no session
+                // Before OpenServiceSessions has succeeded, mySessionList is null and no session
                 // number is valid.
-                if ((myServiceList == null) || (sessionNumber >= myServiceList.Count))
+                if ((mySessionList == null) || (sessionNumber >= mySessionList.Count))
                 {
                     myErrorHandler.ShowError(Expander.ExpandTokenisedString(TokenisedStrings.ERR_INVALID_SESSION_NUMBER),   // Error string
                         Expander.ExpandTokenisedString(TokenisedStrings.ERR_INVALID_SESSION_NUMBER),                        // Display string
@@ -342,23 +342,23 @@ namespace LannoNex.AdminServer.Common.Cam
                         MessageBoxButtons.OK,                                                                               // Button type
                         MessageBoxIcon.Error,                                                                               // Icon type
                         null,                                                                                               // Machine name
-                        out DialogResult temp);
+                        out DialogResult ignored);
                     return false;
                 }
 
                 // The attempt count is passed to the server and post-incremented: 0 on the first
                 // send, 1 on the first retry, and so on.
-                UInt16 firstCommsAttempt = 0;
+                UInt16 requestCounter = 0;
 
                 // Attempt to get a result for a reasonable time
                 while (true)
                 {
                     try
                     {
-                        Pair resultPair = myRemoteServiceProvider.DoServiceCommand(myServiceList[(int)sessionNumber].SessionHandle,   // convert back
+                        Pair resultPair = myRemoteServiceProvider.DoServiceCommand(mySessionList[(int)sessionNumber].SessionHandle,   // convert back
                                                                                    serviceCommand,
                                                                                    commandParameters,
-                                                                                   firstCommsAttempt++);
+                                                                                   requestCounter++);
                         Result results = (Result)resultPair.First;
 
                         if (results.Failed)

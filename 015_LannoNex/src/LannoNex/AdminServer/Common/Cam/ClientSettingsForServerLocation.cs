@@ -49,7 +49,6 @@ namespace LannoNex.AdminServer.Common.Cam
                             // Get server info from directory
                             using (DirectoryEntry entry = searchResult.GetDirectoryEntry())
                             {
-                                PropertyCollection propertyCollection = entry.Properties;
                                 // Throws if the attribute is missing or is not a string, and the catch
                                 // below turns that into a failed search for the whole list.
                                 string serviceBindingInformation = (string)entry.Properties["serviceBindingInformation"].Value;
@@ -168,7 +167,6 @@ namespace LannoNex.AdminServer.Common.Cam
                         // Get server info from directory
                         using (DirectoryEntry entry = searchResult.GetDirectoryEntry())
                         {
-                            PropertyCollection propertyCollection = entry.Properties;
                             string serviceBindingInformation = (string)entry.Properties["serviceBindingInformation"].Value;
 
                             try

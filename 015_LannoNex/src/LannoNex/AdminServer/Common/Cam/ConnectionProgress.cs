@@ -143,7 +143,7 @@ namespace LannoNex.AdminServer.Common.Cam
             if (myProgressForm == null)
                 return;
             int line = Line(ref myServerLine, "");
-            myProgressForm.UpdateMessage(line, string.Format("{0} / {1}", Math.Min(index + 1, (int)count), count));
+            myProgressForm.UpdateMessage(line, string.Format("{0} / {1}", Math.Min(index + 1, count), count));
             myProgressForm.UpdateProgressBar(line, count, index);
         }
 

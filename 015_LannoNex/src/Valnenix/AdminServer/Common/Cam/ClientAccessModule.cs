@@ -377,12 +377,12 @@ namespace Valnenix.AdminServer.Common.Cam
 
             var serviceIDs = new List<uint>();
 
-            foreach (ServiceInformation pci in servicesToOpen)
+            foreach (ServiceInformation service in servicesToOpen)
             {
-                serviceIDs.Add(pci.ID);
+                serviceIDs.Add(service.ID);
                 // Session numbers are positions in servicesToOpen, so three services get session
                 // numbers 0, 1 and 2.
-                sessions.Add(new ServiceSessionInformation(pci.ID, (uint)sessions.Count, commandObjectType));
+                sessions.Add(new ServiceSessionInformation(service.ID, (uint)sessions.Count, commandObjectType));
             }
 
             if (!myClientServicesProvider.OpenServiceSessions(serviceIDs, commandObjectType))
@@ -799,7 +799,7 @@ namespace Valnenix.AdminServer.Common.Cam
                 // The total is given as 10,000,000 × 30 = 300,000,000 ticks, the same span as the
                 // timeout, so remainder.Ticks is the part of that span still left.
                 if (mySpinConnectionProgress != null)
-                    returnValue = mySpinConnectionProgress.UpdateConnectionProgressBar(Expander.ExpandTokenisedString(TokenisedStrings.CAP_SERVER_ADDRESS + myServerAddress.Address), 10000000UL * CONN_WAIT_SECONDS, (ulong) remainder.Ticks);
+                    returnValue = mySpinConnectionProgress.UpdateConnectionProgressBar(Expander.ExpandTokenisedString(TokenisedStrings.CAP_SERVER_ADDRESS + myServerAddress.Address), (ulong)(TimeSpan.TicksPerSecond * CONN_WAIT_SECONDS), (ulong) remainder.Ticks);
 
                 return returnValue;
             }

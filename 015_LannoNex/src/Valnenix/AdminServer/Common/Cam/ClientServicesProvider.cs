@@ -28,7 +28,7 @@ namespace Valnenix.AdminServer.Common.Cam
 
         private PCAS.ServerInterface.IServiceProvider myRemoteServiceProvider;
         private string myServerURL;
-        private List<ServiceSessionInformation> myServiceList;
+        private List<ServiceSessionInformation> mySessionList;
 
         // static to ensure a client app can only register one channel application-wide
         static private TcpChannel myTcpChannel;
@@ -212,11 +212,11 @@ namespace Valnenix.AdminServer.Common.Cam
                 try
                 {
                     Pair resultPair = myRemoteServiceProvider.GetServiceList(availableOnly);
-                    IResult result1 = (IResult)resultPair.First;
+                    IResult results = (IResult)resultPair.First;
 
-                    if (result1.Failed)
+                    if (results.Failed)
                     {
-                        result = ServiceErrorString(result1.GetErrorDescription());
+                        result = ServiceErrorString(results.GetErrorDescription());
                         return result;
                     }
 
@@ -262,14 +262,14 @@ namespace Valnenix.AdminServer.Common.Cam
             try
             {
                 Pair resultPair = myRemoteServiceProvider.OpenServiceSessions(serviceList, commandObjectType);
-                IResult result1 = (IResult)resultPair.First;
+                IResult results = (IResult)resultPair.First;
 
-                if (result1.Failed)
-                    return ServiceErrorString(result1.GetErrorDescription());
+                if (results.Failed)
+                    return ServiceErrorString(results.GetErrorDescription());
 
                 // This replaces the whole session list. Session numbers passed to DoServiceCommand
                 // are indexes into this list.
-                myServiceList = (List<ServiceSessionInformation>)resultPair.Second;
+                mySessionList = (List<ServiceSessionInformation>)resultPair.Second;
             }
 
             catch (Exception)
@@ -298,7 +298,7 @@ namespace Valnenix.AdminServer.Common.Cam
                     Logger.Write("Closing service sessions.");
 
                     // Close the session with the remote service object
-                    myRemoteServiceProvider.CloseServiceSessions(myServiceList);
+                    myRemoteServiceProvider.CloseServiceSessions(mySessionList);
 
                     Logger.Write("Service sessions closed.");
                     }
@@ -311,11 +311,11 @@ namespace Valnenix.AdminServer.Common.Cam
                     }
 
                 // Release the array
-                if (myServiceList != null)
+                if (mySessionList != null)
                     {
                     // The list is cleared only after the server call succeeds. If that call fails,
                     // the handles stay in place so the close can be tried again.
-                    myServiceList.Clear();
+                    mySessionList.Clear();
                     }
 
                 
@@ -346,9 +346,9 @@ namespace Valnenix.AdminServer.Common.Cam
                 if (!ServerConnectionIsValid())
                     return false;
 
-                // sessionNumber is an index into myServiceList. Until OpenServiceSessions has
+                // sessionNumber is an index into mySessionList. Until OpenServiceSessions has
                 // succeeded the list is null and no session number is valid.
-                if (myServiceList == null || sessionNumber >= myServiceList.Count)
+                if (mySessionList == null || sessionNumber >= mySessionList.Count)
                 {
                     DialogResult dlgResult;
 
@@ -380,18 +380,18 @@ namespace Valnenix.AdminServer.Common.Cam
                         // requestCounter goes up by one on each attempt, so a retried command
                         // carries 1, 2 and so on, which lets the server tell repeats apart. As a
                         // ushort it wraps back to 0 after 65535 tries.
-                        Pair resultPair = myRemoteServiceProvider.DoServiceCommand(myServiceList[(int)sessionNumber].SessionHandle,
+                        Pair resultPair = myRemoteServiceProvider.DoServiceCommand(mySessionList[(int)sessionNumber].SessionHandle,
                                                                                 serviceCommand,
                                                                                 commandParameters,
                                                                                 requestCounter++);
                         // This is cast to the concrete Result type rather than IResult, so any
                         // other IResult implementation would throw here and fall into the generic
                         // retry path.
-                        Result result1 = (Result)resultPair.First;
+                        Result results = (Result)resultPair.First;
 
-                        if (result1.Failed)
+                        if (results.Failed)
                         {
-                            result = ServiceErrorString(result1.GetErrorDescription());
+                            result = ServiceErrorString(results.GetErrorDescription());
                             return result;
                         }
 

@@ -49,7 +49,7 @@ namespace Valnenix.AdminServer.Common.Cam
                         {
                             using (DirectoryEntry entry = searchResult.GetDirectoryEntry())
                             {
-                                string machineName = (string)entry.Properties["serviceBindingInformation"].Value;
+                                string serviceBindingInformation = (string)entry.Properties["serviceBindingInformation"].Value;
 
                                 // The separator goes only between entries, so three servers give
                                 // "[a]x[b]x[c]" with x as itemSeparator and the brackets added by
@@ -59,7 +59,7 @@ namespace Valnenix.AdminServer.Common.Cam
                                     machineNames += itemSeparator;
                                 }
 
-                                machineNames += StringOperations.BracketString(new ServerInfo(machineName, ServerInfo.ServerLocationSource.AD).ToString());
+                                machineNames += StringOperations.BracketString(new ServerInfo(serviceBindingInformation, ServerInfo.ServerLocationSource.AD).ToString());
                             }
                         }
                     }
@@ -96,25 +96,25 @@ namespace Valnenix.AdminServer.Common.Cam
                         {
                             using (DirectoryEntry entry = searchResults[0].GetDirectoryEntry())
                             {
-                                string machineName = (string)entry.Properties["serviceBindingInformation"].Value;
+                                string serviceBindingInformation = (string)entry.Properties["serviceBindingInformation"].Value;
 
-                                serverInfo = new ServerInfo(machineName, ServerInfo.ServerLocationSource.AD);
+                                serverInfo = new ServerInfo(serviceBindingInformation, ServerInfo.ServerLocationSource.AD);
                         
                                 // SPECIAL SPECIAL CASE ... If we find a service in ADS, then we write it to the top of the registry's candidate list
-                                List<ServerInfo> connectionFailureInfo = GetServerListFromRegistry();
+                                List<ServerInfo> persistedServerList = GetServerListFromRegistry();
 
                                 ServerInfo foundServer = serverInfo;
                                 // Entries are matched by their ToString form, so a server already in the
                                 // list keeps its current ranking.
-                                int matchIndex = connectionFailureInfo.FindIndex(delegate(ServerInfo si) { return si.ToString() == foundServer.ToString(); });
+                                int matchIndex = persistedServerList.FindIndex(delegate(ServerInfo si) { return si.ToString() == foundServer.ToString(); });
                         
                                 if (matchIndex == -1) // we didn't find it ...
                                 {
                                     // A newly found server goes first, then the whole list is rewritten
                                     // with renumbered priorities.
-                                    connectionFailureInfo.Insert(0, serverInfo);
+                                    persistedServerList.Insert(0, serverInfo);
 
-                                    PutServerListToRegistry(connectionFailureInfo);
+                                    PutServerListToRegistry(persistedServerList);
                                 }
 
 
@@ -162,9 +162,9 @@ namespace Valnenix.AdminServer.Common.Cam
                             {
                                 try
                                 {
-                                    string machineName = (string)entry.Properties["serviceBindingInformation"].Value;
+                                    string serviceBindingInformation = (string)entry.Properties["serviceBindingInformation"].Value;
 
-                                    serverAddress = new ServerInfo(machineName, ServerInfo.ServerLocationSource.AD);
+                                    serverAddress = new ServerInfo(serviceBindingInformation, ServerInfo.ServerLocationSource.AD);
 
                                     // Every advertised server is added to the caller's list, and that list
                                     // is then tried in order, including any entries the caller already
@@ -187,15 +187,15 @@ namespace Valnenix.AdminServer.Common.Cam
         //------------------------------------------------------------------------------
         public List<ConnectionFailureInfo> GetFailureListFromRegistry()
         {
-            List<ServerInfo> machineNameList = ASRegistryManager.Client_GetServerListFromRegistry();
+            List<ServerInfo> servers = ASRegistryManager.Client_GetServerListFromRegistry();
 
-            if (machineNameList != null)
+            if (servers != null)
             {
                 List<ConnectionFailureInfo> failureList = new List<ConnectionFailureInfo>();
 
-                foreach (ServerInfo machineName in machineNameList)
+                foreach (ServerInfo serverInfo in servers)
                 {
-                    failureList.Add(new ConnectionFailureInfo(machineName));
+                    failureList.Add(new ConnectionFailureInfo(serverInfo));
                 }
 
                 return failureList;
@@ -227,9 +227,9 @@ namespace Valnenix.AdminServer.Common.Cam
             // Priorities start at 1 and follow the list order, so the list [a, b] is stored as a=1
             // and b=2.
             UInt32 priorityCounter = 0;
-            foreach (ServerInfo machineName in serverList)
+            foreach (ServerInfo serverInfo in serverList)
             {
-                ASRegistryManager.Client_PutServerAddressInRegistry(machineName, ++priorityCounter);
+                ASRegistryManager.Client_PutServerAddressInRegistry(serverInfo, ++priorityCounter);
             }
         }
 
