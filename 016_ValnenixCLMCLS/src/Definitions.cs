@@ -52,7 +52,7 @@ namespace Valnenix.CLM.CLS
 			string strMethod = "Definitions::CrackTypedValueOutOfGenericObject";
 			Logger.MethodStart(strMethod, new object[]{genericObject});
 			value = default(T);
-            bool isModuleVersionAdaptable = false;
+            bool succeeded = false;
 			try
 			{
 				// Unboxing null into a value type T throws NullReferenceException, which the first
@@ -60,23 +60,23 @@ namespace Valnenix.CLM.CLS
 				value = (T)genericObject;
 				// Calling GetType on a null reference-type result throws, so a null result also
 				// returns false here.
-				Type t = value.GetType();
-				isModuleVersionAdaptable = true;
-				return isModuleVersionAdaptable;
+				value.GetType();
+				succeeded = true;
+				return succeeded;
 			}
 			catch(NullReferenceException e)
 			{
 				Logger.Write(e.Message);
-				return isModuleVersionAdaptable;
+				return succeeded;
 			}
 			catch(InvalidCastException e)
 			{
 				Logger.Write(e.Message);
-				return isModuleVersionAdaptable;
+				return succeeded;
 			}
 			finally
 			{
-				Logger.MethodEnd(strMethod, isModuleVersionAdaptable);
+				Logger.MethodEnd(strMethod, succeeded);
 			}
 		}
 

@@ -21,7 +21,7 @@ namespace Valnenix.CLM.CLS
         {
             ILicenseDataProvider dataProvider = null;
 
-            // True selects the hardware key provider; false always selects the local file
+            // True selects the licence key provider; false always selects the local file
             // provider, never the no-license one.
             if (isProviderForLicenseKey)
             {

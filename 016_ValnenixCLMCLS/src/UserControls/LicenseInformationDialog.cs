@@ -106,11 +106,9 @@ namespace Valnenix.CLM.CLS.UserControls
 			set
 			{
 				model = value;
-				// Initialise runs before the history provider is set. The cast below throws
-				// InvalidCastException if the model does not also implement
-				// IHistoryComboBoxProvider.
+				// Initialise runs before the history provider is set.
 				model.Initialise(this);
-                this.hddLicenseFileName.HistoryProvider = (IHistoryComboBoxProvider)this.model;
+                this.hddLicenseFileName.HistoryProvider = this.model;
                 this.hddLicenseFileName.LoadStrings();
                 // Reset last, so text set during Initialise or LoadStrings is not taken as user
                 // input.
@@ -157,7 +155,7 @@ namespace Valnenix.CLM.CLS.UserControls
         /// The location is written before ViewClosing, so it is kept even when the model then
         /// cancels the close.
         /// </summary>
-        private void SharePointLicensingInfo_FormClosing(object sender, FormClosingEventArgs e)
+        private void LicenseInformationDialog_FormClosing(object sender, FormClosingEventArgs e)
 		{
 			if (DialogResult != DialogResult.OK)
 			{
@@ -396,9 +394,9 @@ namespace Valnenix.CLM.CLS.UserControls
 
                 // Stretches the box to the right edge of the browse button. Example: button at X
                 // 300 with width 75 and box at X 100 gives width 275.
-                int _width = (int) (this.btnBrowse.Location.X 
+                int _width = this.btnBrowse.Location.X 
                     + this.btnBrowse.Width 
-                    - this.hddLicenseFileName.Location.X);
+                    - this.hddLicenseFileName.Location.X;
 
                 this.hddLicenseFileName.Width = _width;
             }
@@ -684,7 +682,7 @@ namespace Valnenix.CLM.CLS.UserControls
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "LicenseInformationDialog";
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.SharePointLicensingInfo_FormClosing);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.LicenseInformationDialog_FormClosing);
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.LicenseInformationDialog_FormClosed);
             this.Load += new System.EventHandler(this.LicenseInformationDialog_Load);
             this.Shown += new System.EventHandler(this.LicenseInformationDialog_Shown);
