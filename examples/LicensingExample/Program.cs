@@ -1,4 +1,4 @@
-// Example: plays the host program of the licensing parts (016 and the parts it needs). It hands in what a host hands
+// Example: plays the host program of the licensing parts (Valnenix.CLM.CLS and the parts it needs). It hands in what a host hands
 // in - the licence dialog's model and the registry service (Host.cs) - and runs each licensing job; each one reaches
 // the licence checks and stops there (refused, or free mode). No licence file, key or dongle data that passes is made.
 // It also does the host's part for the OEM checks (LannoNex.CLM.Core, Valnenix.OEM.CLM.OEM, Valnenix.CLM.OCA): it takes the brand's OEM checker through

@@ -1,4 +1,4 @@
-// Stand-in for the dongle (HASP key) API that 016's HaspWrapper calls. It holds only the members
+// Stand-in for the dongle (HASP key) API that Valnenix.CLM.CLS's HaspWrapper calls. It holds only the members
 // HaspWrapper uses and answers as a machine with no dongle attached: every call that would reach
 // a key reports HaspNotFound. No key data is held or made here.
 using System;
