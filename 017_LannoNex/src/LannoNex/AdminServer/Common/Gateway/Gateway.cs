@@ -45,7 +45,7 @@ namespace LannoNex.AdminServer.Common.Gateway
             LannoNex.PCAS.ServerInterface.ServerInfo serverInfo = null;
             // Only the empty string skips parsing. Null is not equal to string.Empty, so a null
             // server text is handed to the ServerInfo constructor like any other value.
-            if ((optionalServerInfo != string.Empty))
+            if (optionalServerInfo != string.Empty)
             {
                 // Any exception while parsing the server text makes Connect return false before a
                 // connection is attempted.
@@ -115,7 +115,7 @@ namespace LannoNex.AdminServer.Common.Gateway
 
         private bool privateDoServiceCommand(uint sessionNumber, uint serviceCommandID, object commandParameters, out object commandResults)
         {
-            return myClientAccessModule.DoServiceCommand(sessionNumber, serviceCommandID, commandParameters, out commandResults); ;
+            return myClientAccessModule.DoServiceCommand(sessionNumber, serviceCommandID, commandParameters, out commandResults);
         }
 
         public string Address
