@@ -350,7 +350,7 @@ namespace LannoNex.General.ActiveDirectory
         {
             ADItem item = GetADItemFromDN(distinguishedName);
 
-            if((ADItem)null != item)
+            if(null != item)
                 return item.Name;
 
             return null;
@@ -386,9 +386,7 @@ namespace LannoNex.General.ActiveDirectory
         {
             using (System.DirectoryServices.DirectoryEntry de = new System.DirectoryServices.DirectoryEntry(GetFQLDAPPath(distinguishedName)))
             {
-                ADItem item = GetADItemFromDirectoryEntry(de);
-
-                return item;
+                return GetADItemFromDirectoryEntry(de);
             }
         }
 
@@ -404,7 +402,7 @@ namespace LannoNex.General.ActiveDirectory
             if (null != returnItem)
                 return returnItem;
 
-            IntPtr ptrSid = new IntPtr(0);
+            IntPtr ptrSid = IntPtr.Zero;
 
             // A malformed SID string makes the conversion fail and the method returns null with
             // error still null.
@@ -577,11 +575,11 @@ namespace LannoNex.General.ActiveDirectory
         {
             continueProcessing = true;
 
-            byte[] exchangeGuidMailboxGuid = de.Properties[adGuidPropertyName].Value as byte[];
+            byte[] guidBytes = de.Properties[adGuidPropertyName].Value as byte[];
 
             // Entries that lack the requested GUID property add nothing and leave
             // continueProcessing true.
-            if (null != exchangeGuidMailboxGuid)
+            if (null != guidBytes)
             {
                 // this is the SID of the user in the AD
                 string sSID = null;
@@ -590,22 +588,20 @@ namespace LannoNex.General.ActiveDirectory
                 sSID = SidBytesToString(de, sSID);
 
                 // Stays 1 when msExchRecipientTypeDetails is not set on the entry.
-                ulong storageQuota = 1; // every mailbox has a default of 1L
+                ulong recipientTypeDetails = 1; // every mailbox has a default of 1L
 
-                object tmp = de.Properties["msExchRecipientTypeDetails"].Value;
+                object recipientTypeValue = de.Properties["msExchRecipientTypeDetails"].Value;
 
-                if (null != tmp)
+                if (null != recipientTypeValue)
                 {
-                    ActiveDs.IADsLargeInteger intObj = (ActiveDs.IADsLargeInteger)tmp;
+                    ActiveDs.IADsLargeInteger largeInteger = (ActiveDs.IADsLargeInteger)recipientTypeValue;
 
                     // Rebuilds the 64-bit value from the two 32-bit halves, e.g. HighPart 1 and
-                    // LowPart 5 give 4294967301. The value read is msExchRecipientTypeDetails
-                    // although the variable is named storageQuota; when the property is absent it
-                    // stays 1.
-                    storageQuota = (ulong)intObj.LowPart + ((ulong)intObj.HighPart << 32);
+                    // LowPart 5 give 4294967301; when the property is absent it stays 1.
+                    recipientTypeDetails = (ulong)largeInteger.LowPart + ((ulong)largeInteger.HighPart << 32);
                 }
 
-                results.Add(new MailboxItem(mailboxName, new Guid(exchangeGuidMailboxGuid), de.Properties["distinguishedName"].Value as String, sSID, de.Properties["userPrincipalName"].Value as String, storageQuota));
+                results.Add(new MailboxItem(mailboxName, new Guid(guidBytes), de.Properties["distinguishedName"].Value as String, sSID, de.Properties["userPrincipalName"].Value as String, recipientTypeDetails));
 
                 if (null != updateProgressOrNULL)
                 {
@@ -718,7 +714,7 @@ namespace LannoNex.General.ActiveDirectory
             {
                 ADItem adItem = GetADItemFromDN(mailbox.DistinguishedName);
                 
-                if((ADItem)null != adItem)
+                if(null != adItem)
                 {
                     foreach (ABPInfo abpinfo in abpInfoList)
                     {
@@ -803,7 +799,7 @@ namespace LannoNex.General.ActiveDirectory
                                     {
                                         ADGALObject galInfo = new ADGALObject("LDAP://" + globalAddressListLink);
                                         
-                                        if ((ADGALObject)null != galInfo)
+                                        if (null != galInfo)
                                             cachedABPInfoList.Add(new ABPInfo(directoryEntry.Name, galInfo));
                                     }
                                 }
@@ -918,14 +914,14 @@ namespace LannoNex.General.ActiveDirectory
         {
             string outValue = "";
 
-            int item = 0;
+            int index = 0;
 
             // Adds one DC= component per dot-separated field until the helper returns null.
             for (; ; )
             {
-                string component = StringOperations.GetIndexedFieldFromString(domainName, item, '.');
+                string component = StringOperations.GetIndexedFieldFromString(domainName, index, '.');
 
-                item++;
+                index++;
 
                 if (null == component)
                     break;
@@ -1000,7 +996,7 @@ namespace LannoNex.General.ActiveDirectory
                 // item in list2.
                 ADItem foundItem = targetList.Find(item2 => item == item2);
 
-                if (foundItem != (ADItem)null)
+                if (foundItem != null)
                     targetList.Remove(foundItem);
             }
 
@@ -1054,10 +1050,10 @@ namespace LannoNex.General.ActiveDirectory
         /// Every byte becomes "\hh" in lowercase, the escaped form used for binary attributes in
         /// LDAP filters; e.g. { 0x01, 0xAB } gives "\01\ab".
         /// </summary>
-        private static String ByteArrayToString(byte[] SID)
+        private static String ByteArrayToString(byte[] bytes)
         {
-            StringBuilder hex = new StringBuilder(SID.Length * 2);
-            foreach (byte b in SID)
+            StringBuilder hex = new StringBuilder(bytes.Length * 2);
+            foreach (byte b in bytes)
             {
                 hex.Append('\\');
                 hex.AppendFormat("{0:x2}", b);
@@ -1086,17 +1082,15 @@ namespace LannoNex.General.ActiveDirectory
 
 #region Unused Coded
                 
-        internal static string GetSIDFromDistinguishedName(string str)
+        internal static string GetSIDFromDistinguishedName(string distinguishedName)
         {
             try
             {
-                using (DirectoryEntry entry = new DirectoryEntry("LDAP://" + str))
+                using (DirectoryEntry entry = new DirectoryEntry("LDAP://" + distinguishedName))
                 {
-                    DirectoryEntry myEntry = entry;
-
                     string sSID = null;
 
-                    byte[] SID = myEntry.Properties["objectSid"].Value as byte[];
+                    byte[] SID = entry.Properties["objectSid"].Value as byte[];
 
                     IntPtr sid = Marshal.AllocHGlobal(SID.Length);
 
