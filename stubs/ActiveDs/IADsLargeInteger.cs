@@ -1,5 +1,5 @@
 // Stand-in for the ADSI COM interop assembly (the ActiveDs type library), which no package registry serves:
-// only the IADsLargeInteger interface that 018_LannoNexGeneralActiveDirectory casts a large-integer attribute
+// only the IADsLargeInteger interface that LannoNex.General.ActiveDirectory casts a large-integer attribute
 // value to, with the two parts it reads. On Windows the cast reaches the ADSI object through IDispatch; Mono
 // hands such attributes back as other types, so the cast fails there.
 using System.Runtime.InteropServices;
