@@ -130,10 +130,10 @@ namespace LannoNex.IO
                 // root-existence check.
                 if (null != rootPath && rootPath.Length > 0)
                 {
-                    DirectoryInfo roothInfo = new DirectoryInfo(rootPath);
+                    DirectoryInfo rootInfo = new DirectoryInfo(rootPath);
                     // A missing drive or share root is reported as PathDoesNotExist, the same as a
                     // missing folder.
-                    if (!roothInfo.Exists)
+                    if (!rootInfo.Exists)
                     {
                         Logger.MethodEnd(TRACE_ENTER_STRING);
                         return ValidPathResult.PathDoesNotExist;

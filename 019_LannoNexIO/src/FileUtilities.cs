@@ -113,14 +113,14 @@ namespace LannoNex.IO
             // Trims the base name so the full path is at most 259 characters; for example a
             // 265-character path loses 6 characters from the name and keeps its extension. A
             // base name shorter than the excess gives an empty string.
-            int filenameLength = completeFileName.Length - 259;
-            if (filenameLength > 0)
+            int excessLength = completeFileName.Length - 259;
+            if (excessLength > 0)
             {
-                if (filenameLength > filenameTrimmed.Length)
+                if (excessLength > filenameTrimmed.Length)
                     return string.Empty;
 
                 // remove number of characters so that the complete_file_name's length is within MAX_PATH
-                filenameTrimmed = filenameTrimmed.Remove(filenameTrimmed.Length - filenameLength);
+                filenameTrimmed = filenameTrimmed.Remove(filenameTrimmed.Length - excessLength);
 
                 completeFileName = Path.Combine(directory, filenameTrimmed + extension);
             }
@@ -133,12 +133,12 @@ namespace LannoNex.IO
                 {
                     // The 3 reserves room for a suffix such as "(1)"; longer suffixes are handled
                     // by the per-step trim in the loop.
-                    filenameLength = completeFileName.Length + 3 - 259;
-                    if (filenameLength > 0)
+                    excessLength = completeFileName.Length + 3 - 259;
+                    if (excessLength > 0)
                     {
                         // remove number of characters so that the complete_file_name's length is within MAX_PATH
                         // and there is space for 2 numbers (e.g. (99)).
-                        filenameTrimmed = filenameTrimmed.Remove(filenameTrimmed.Length - filenameLength);
+                        filenameTrimmed = filenameTrimmed.Remove(filenameTrimmed.Length - excessLength);
                     }
 
                     int index = 1;
@@ -247,14 +247,14 @@ namespace LannoNex.IO
 
             // Only the base name is trimmed, so the given extension is always kept whole. A base
             // name shorter than the excess gives an empty string.
-            int filenameLength = completeFileName.Length - 259;
-            if (filenameLength > 0)
+            int excessLength = completeFileName.Length - 259;
+            if (excessLength > 0)
             {
-                if (filenameLength > basenameTrimmed.Length)
+                if (excessLength > basenameTrimmed.Length)
                     return string.Empty;
 
                 // remove number of characters so that the complete_file_name's length is within MAX_PATH
-                basenameTrimmed = basenameTrimmed.Remove(basenameTrimmed.Length - filenameLength);
+                basenameTrimmed = basenameTrimmed.Remove(basenameTrimmed.Length - excessLength);
 
                 completeFileName = Path.Combine(directory, basenameTrimmed + extension);
             }
@@ -266,12 +266,12 @@ namespace LannoNex.IO
                 if (File.Exists(completeFileName) || startIndex != null)
                 {
                     // Reserves 3 characters for a "(n)" suffix before numbering starts.
-                    filenameLength = completeFileName.Length + 3 - 259;
-                    if (filenameLength > 0)
+                    excessLength = completeFileName.Length + 3 - 259;
+                    if (excessLength > 0)
                     {
                         // remove number of characters so that the complete_file_name's length is within MAX_PATH
                         // and there is space for 2 numbers (e.g. (99)).
-                        basenameTrimmed = basenameTrimmed.Remove(basenameTrimmed.Length - filenameLength);
+                        basenameTrimmed = basenameTrimmed.Remove(basenameTrimmed.Length - excessLength);
                     }
 
                     int index = 1;
@@ -385,9 +385,9 @@ namespace LannoNex.IO
 
             // Replaces every invalid file-name character, the directory separator included, so the
             // result is a single name segment.
-            foreach (char i in _invalidCharacters)
+            foreach (char invalidChar in _invalidCharacters)
             {
-                fileName = fileName.Replace(i, c);
+                fileName = fileName.Replace(invalidChar, c);
             }
 
             Logger.MethodEnd(TRACE_ENTER_STRING);
@@ -413,9 +413,9 @@ namespace LannoNex.IO
 
             // Keeps the directory separator so a relative path such as a\b stays split into
             // folders while other bad characters are replaced.
-            foreach (char i in _invalidCharactersExcludingPathSeperator)
+            foreach (char invalidChar in _invalidCharactersExcludingPathSeperator)
             {
-                fileName = fileName.Replace(i, c);
+                fileName = fileName.Replace(invalidChar, c);
             }
 
             Logger.MethodEnd(TRACE_ENTER_STRING);
