@@ -1,4 +1,4 @@
-// Example: runs the jobs of 019_LannoNexIO (LannoNex.IO) in a temporary folder, which it removes at the end.
+// Example: runs the jobs of LannoNex.IO in a temporary folder, which it removes at the end.
 using System;
 using System.IO;
 using LannoNex.IO;
