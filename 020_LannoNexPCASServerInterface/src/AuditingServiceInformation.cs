@@ -113,8 +113,8 @@ namespace LannoNex.PCAS.ServerInterface
             List<Object> parameterList = new List<Object>();
 
             parameterList.Add(checksumWanted);
-            parameterList.Add((bool)false);
-            parameterList.Add((bool)false);
+            parameterList.Add(false);
+            parameterList.Add(false);
             parameterList.Add(serverCommunicator.AuditPathPrefix + "_" + applicationInfo.TitleAndVersion + "\\");
 
             return parameterList;

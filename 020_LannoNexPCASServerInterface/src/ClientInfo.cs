@@ -83,7 +83,7 @@ namespace LannoNex.PCAS.ServerInterface
             {
                 DateTime now = Utility.DateTimeWithoutMS(System.DateTime.Now.Ticks);
                 DateTime when = Utility.DateTimeWithoutMS(myConnectionDateTime.Ticks);
-                return new TimeSpan((now.Ticks - when.Ticks));
+                return new TimeSpan(now.Ticks - when.Ticks);
             }
         }
 
